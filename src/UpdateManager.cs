@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using DG.Tweening;
 using System.Xml;
 using UnityEngine.Networking;
-using PRIVINEX_Authorization;
+using HMXR_Authorization;
 
 public class UpdateManager : MonoBehaviour
 {

@@ -6,7 +6,6 @@ using DG.Tweening;
 using Ionic.Zip;
 using System;
 using System.Text;
-using SRDebugger;
 
 namespace ModuleCourse
 {
@@ -1006,6 +1005,38 @@ namespace ModuleCourse
 			}
 			return false;
 
+		}
+
+		/// <summary>
+		/// 与前一项交换位置（课程线、课程线资源的上移）
+		/// </summary>
+		internal static void ReverseItemWithPreOne<T>(T item, List<T> list)
+		{
+			int i = list.IndexOf(item);
+			if (i > 0)
+			{
+				list.Reverse(i - 1, 2);
+			}
+			else
+			{
+				Debug.Log("不能在向上移动了");
+			}
+		}
+
+		/// <summary>
+		/// 与后一项交换位置（课程线、课程线资源的下移）
+		/// </summary>
+		internal static void ReverseItemWithNextOne<T>(T item, List<T> list)
+		{
+			int i = list.IndexOf(item);
+			if (i >= 0 && i < list.Count - 1)
+			{
+				list.Reverse(i, 2);
+			}
+			else
+			{
+				Debug.Log("不能在向下移动了");
+			}
 		}
 
 		/// <summary>

@@ -9,7 +9,6 @@ using System.Collections;
 using SimpleFileBrowser;
 using System.Threading;
 using System.Linq;
-using UnityEngine.SocialPlatforms.Impl;
 using GeneralBehaviour;
 
 namespace ModuleCourse

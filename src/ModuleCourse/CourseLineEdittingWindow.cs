@@ -11,7 +11,6 @@ using System.Xml.Linq;
 using System;
 using System.Threading;
 using GeneralBehaviour;
-using TMPro;
 using Ionic.Zip;
 
 namespace ModuleCourse

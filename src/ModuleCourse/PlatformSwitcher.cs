@@ -9,16 +9,21 @@ using System.Xml;
 
 namespace ModuleCourse
 {
+    /// <summary>
+    /// Target platform of a package. The switcher's toggles are in this order (Pico, Android, PC,
+    /// All); PC packs for Windows, and Pico and All take the utility's default (every platform).
+    /// </summary>
+    public enum PlatformType
+    {
+        Pico,
+        Android,
+        Windows,
+        All,
+        WebGL
+    }
+
     public class PlatformSwitcher : MonoBehaviour
     {
-        public enum PlatformType
-        {
-            Pico,
-            Android,
-            PC,
-            All
-        }
-
         internal PlatformType curPlatformType = PlatformType.All;
         public Toggle[] platformToggles;
         public Button enterBtn;

@@ -5,7 +5,6 @@ using System.IO;
 using System.Threading;
 using System.Xml;
 using GeneralBehaviour;
-using LicenseManagerUtility;
 using SimpleFileBrowser;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,5 +1,4 @@
 using System.Xml;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 

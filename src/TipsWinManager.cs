@@ -1,0 +1,55 @@
+using System.Collections;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// 提示窗口：提示显示几秒后隐藏（0秒则留到下一条提示）；等待提示一直显示，直到取消
+/// </summary>
+public class TipsWinManager : MonoBehaviour
+{
+    public static TipsWinManager Instance;
+
+    public GameObject tipsWin;
+    public Text tipsText;
+    public GameObject dyEllipsisTipsWin;
+    public Text dyEllipsisTipsText;
+
+    private Coroutine hideCoroutine;
+
+    private void Awake()
+    {
+        Instance = this;
+    }
+
+    public void ShowTips(string msg, float seconds = 2f)
+    {
+        tipsText.text = msg;
+        tipsWin.SetActive(true);
+        if (hideCoroutine != null)
+        {
+            StopAllCoroutines();
+            hideCoroutine = null;
+        }
+        if (seconds > 0)
+        {
+            hideCoroutine = StartCoroutine(HideTips(seconds));
+        }
+    }
+
+    private IEnumerator HideTips(float seconds)
+    {
+        yield return new WaitForSeconds(seconds);
+        tipsWin.SetActive(false);
+    }
+
+    public void ShowDyEllipsisTipsNeedCancel(string msg)
+    {
+        dyEllipsisTipsText.text = msg;
+        dyEllipsisTipsWin.SetActive(true);
+    }
+
+    public void CancelDyEllipsisTips()
+    {
+        dyEllipsisTipsWin.SetActive(false);
+    }
+}
