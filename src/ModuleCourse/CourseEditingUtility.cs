@@ -127,8 +127,8 @@ namespace ModuleCourse
 
         /// <summary>
         /// Builds a package name from the file's extension plus a platform suffix. For example,
-        /// "D:\a\Bio.course" gives "D:\a\Bio.cpkWin" for Windows, "D:\a\Bio.cpk.An" for Android and
-        /// "D:\a\Bio.cpk.Web" for WebGL. An unrecognised extension gets no package extension, only
+        /// "D:\a\Bio.course" gives "D:\a\Bio.cpkWin" for Windows, "D:\a\Bio.cpkAn" for Android and
+        /// "D:\a\Bio.cpkWeb" for WebGL, the names the Export methods write. An unrecognised extension gets no package extension, only
         /// the platform suffix.
         /// </summary>
         internal static string GetPackageName(string mainFilePath, PlatformType platformType)
@@ -159,10 +159,10 @@ namespace ModuleCourse
                     return firelPath + "Win";
 
                 case PlatformType.Android:
-                    return firelPath + ".An";
+                    return firelPath + "An";
 
                 case PlatformType.WebGL:
-                    return firelPath + ".Web";
+                    return firelPath + "Web";
 
                 default:
                     return firelPath??"";

@@ -45,6 +45,12 @@ namespace UnityEngine.UI
         public ButtonClickedEvent onClick = new ButtonClickedEvent();
     }
 
+    /// <summary>Of the toggles in a group, turning one on turns the others off.</summary>
+    public class ToggleGroup : MonoBehaviour
+    {
+        internal readonly List<Toggle> toggles = new List<Toggle>();
+    }
+
     public class Toggle : Selectable
     {
         public class ToggleEvent : UnityEvent<bool>
@@ -53,23 +59,51 @@ namespace UnityEngine.UI
 
         public ToggleEvent onValueChanged = new ToggleEvent();
         [SerializeField] private bool m_IsOn;
+        private ToggleGroup m_Group;
+
+        public ToggleGroup group
+        {
+            get { return m_Group; }
+            set
+            {
+                m_Group?.toggles.Remove(this);
+                m_Group = value;
+                m_Group?.toggles.Add(this);
+            }
+        }
 
         public bool isOn
         {
             get { return m_IsOn; }
-            set
-            {
-                if (m_IsOn != value)
-                {
-                    m_IsOn = value;
-                    onValueChanged.Invoke(value);
-                }
-            }
+            set { Set(value, true); }
         }
 
         public void SetIsOnWithoutNotify(bool value)
         {
+            Set(value, false);
+        }
+
+        private void Set(bool value, bool notify)
+        {
+            if (m_IsOn == value)
+            {
+                return;
+            }
             m_IsOn = value;
+            if (value && m_Group != null)
+            {
+                foreach (Toggle other in m_Group.toggles.ToArray())
+                {
+                    if (other != this)
+                    {
+                        other.Set(false, notify);
+                    }
+                }
+            }
+            if (notify)
+            {
+                onValueChanged.Invoke(value);
+            }
         }
     }
 

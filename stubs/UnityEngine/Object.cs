@@ -122,6 +122,7 @@ namespace UnityEngine
         public void MarkAsPrefab()
         {
             isPrefab = true;
+            PlayerLoop.RemoveRoot(this);
         }
 
         public void SetActive(bool value)
@@ -163,6 +164,19 @@ namespace UnityEngine
                 }
             }
             return default(T);
+        }
+
+        public T[] GetComponents<T>()
+        {
+            List<T> list = new List<T>();
+            foreach (Component c in components)
+            {
+                if (!c.destroyed && c is T t)
+                {
+                    list.Add(t);
+                }
+            }
+            return list.ToArray();
         }
 
         public T GetComponentInChildren<T>(bool includeInactive = false)
