@@ -231,8 +231,6 @@ public class TextEditor : MonoBehaviour
             string pStr = split[i];
             if (pStr != "")
             {
-                paraList.Add(split[i]);
-
                 ParaLevel paraLevel = ParseParaLevel(pStr);
                 paraLevelList.Add(paraLevel);
                 // Tags are stripped only when the line starts with the level's left label and is
@@ -244,6 +242,7 @@ public class TextEditor : MonoBehaviour
                     pStr = pStr.Remove(0, dicParaLevel2LeftLabel[paraLevel].Length);
                     pStr = pStr.Remove(pStr.Length - dicParaLevel2RightLabel[paraLevel].Length);
                 }
+                paraList.Add(pStr);
                 contentIFStr = contentIFStr + pStr + "\n";
             }
 
