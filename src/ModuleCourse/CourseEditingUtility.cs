@@ -369,7 +369,7 @@ namespace ModuleCourse
 			XmlDocument xmlLineDoc = new XmlDocument();
 			// Clone so the caller's document keeps its absolute urls.
 			xmlLineDoc.LoadXml(courseLineXmlDoc.InnerXml);
-			XmlElement  courseElement= xmlLineDoc.SelectSingleNode("courseline")as XmlElement;
+			XmlElement  courseElement= xmlLineDoc.SelectSingleNode("courseLine")as XmlElement;
 
 			if (string.IsNullOrEmpty(prefix))
 			{
@@ -382,7 +382,7 @@ namespace ModuleCourse
             using (ZipFile zip = new ZipFile(firelPath,Encoding.Default))
             {
 				pathInArchiveKeyList = new List<string>();
-				foreach (XmlNode node in xmlLineDoc.SelectNodes("courseline/src"))
+				foreach (XmlNode node in xmlLineDoc.SelectNodes("courseLine/src"))
 				{
 					if ((node as XmlElement).HasAttribute("url"))
 					{
@@ -425,7 +425,7 @@ namespace ModuleCourse
 			XmlDocument xmlDoc = new XmlDocument();
 			// Clone so the caller's document keeps its absolute urls.
 			xmlDoc.LoadXml(subjectXmlDoc.InnerXml);
-			XmlElement  subjectElement= xmlDoc.SelectSingleNode("courseline")as XmlElement;
+			XmlElement  subjectElement= xmlDoc.SelectSingleNode("courseLine")as XmlElement;
 
 			if (string.IsNullOrEmpty(prefix))
 			{
@@ -437,7 +437,7 @@ namespace ModuleCourse
 				using (ZipFile zip = new ZipFile(firelPath,Encoding.Default))
 				{
 					pathInArchiveKeyList = new List<string>();
-					foreach (XmlNode node in xmlDoc.SelectNodes("courseline/src"))
+					foreach (XmlNode node in xmlDoc.SelectNodes("courseLine/src"))
 					{
 						if ((node as XmlElement).HasAttribute("url"))
 						{
@@ -911,7 +911,7 @@ namespace ModuleCourse
 				_srcUrl = di.FullName.Remove(0, Path.GetDirectoryName(srcFolderPath).Length + 1);
 				Debug.Log("程序内部的资源添加，直接减去根目录即可"+di.FullName+"---"+Application.streamingAssetsPath);
 			}
-			else
+			// Inside the root as well: export packs a bundle through its file under "Windows".
 			{
 				//还是得挑选出结构文件来
 				DirectoryInfo[] dirs = di.GetDirectories("Windows");

@@ -486,9 +486,9 @@ namespace ModuleCourse
             // so the save order is correct at once.
             Destroy(_srcRT.gameObject);
 
-            // Removes from parentSubject.sources, which must be the same list that
-            // UpdateCourseLinesXDoc writes out.
-            _src.parentSubject.sources.Remove(_src);
+            // Removes from parentCourseLine.sources, the list that UpdateCourseLinesXDoc writes
+            // out.
+            _src.parentCourseLine.sources.Remove(_src);
 
             myCourseUpdateLayout.Refresh();
         }

@@ -1,0 +1,63 @@
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Xml;
+using Xunit;
+
+public class CourseLineEditorTests
+{
+    private const string T = "CourseLineWindow/Toolbar/";
+    private const string E = "CourseLineWindow/CourseLineEditor/CourseEditWin/";
+
+    /// <summary>A new course line with a.png and b.txt from LineSrcs added as sources.</summary>
+    private static void NewLineWithTwoSources(TestHost host)
+    {
+        Directory.CreateDirectory(host.PathOf("LineSrcs"));
+        File.WriteAllText(host.PathOf("LineSrcs/a.png"), "png");
+        File.WriteAllText(host.PathOf("LineSrcs/b.txt"), "txt");
+        host.Run("click Menu/CourseLineBtn", "click " + T + "NewBtn", "choose " + host.PathOf("Line.courseline"),
+            "type " + E + "Title/name Line", "click " + E + "AddSrcBtn", "choose " + host.PathOf("LineSrcs/a.png"),
+            "click " + E + "AddSrcBtn", "choose " + host.PathOf("LineSrcs/b.txt"));
+    }
+
+    private static string[] SavedUrls(TestHost host)
+    {
+        XmlDocument doc = new XmlDocument();
+        doc.Load(host.PathOf("Line.courseline"));
+        return doc.SelectNodes("courseLine/src").Cast<XmlElement>().Select(e => e.GetAttribute("url")).ToArray();
+    }
+
+    [Fact]
+    public void NewCourseLineWithSourcesSavesAndExportsForPC()
+    {
+        using (TestHost host = new TestHost())
+        {
+            NewLineWithTwoSources(host);
+            host.Run("click " + T + "SaveBtn");
+            Assert.Equal(new[] { "LineSrcs/a.png", "LineSrcs/b.txt" }, SavedUrls(host));
+
+            host.Run("click " + T + "ExportBtn", "toggle PlatformSwitcher/Platforms/PC on", "click PlatformSwitcher/EnterBtn");
+
+            using (ZipArchive zip = ZipFile.OpenRead(host.PathOf("Line.clpkWin")))
+            {
+                Assert.Equal(new[] { "Line.courseline", "LineSrcs/a.png", "LineSrcs/b.txt" },
+                    zip.Entries.Select(e => e.FullName).OrderBy(n => n, System.StringComparer.Ordinal));
+            }
+        }
+    }
+
+    [Fact]
+    public void RemovingASourceDropsItFromTheSavedCourseLine()
+    {
+        using (TestHost host = new TestHost())
+        {
+            NewLineWithTwoSources(host);
+
+            host.Run("click " + E + "Sources/SrcItem[0]/Title/CloseBtn", "click " + T + "SaveBtn");
+
+            Assert.Equal(new[] { "LineSrcs/b.txt" }, SavedUrls(host));
+            Assert.Contains("LineSrcs/b.txt", host.Run("show " + E + "Sources"));
+            Assert.DoesNotContain("LineSrcs/a.png", host.Run("show " + E + "Sources"));
+        }
+    }
+}
