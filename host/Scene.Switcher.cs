@@ -11,7 +11,7 @@ public partial class Scene
 
     private void BuildPlatformSwitcher()
     {
-        GameObject window = Go("PlatformSwitcher", null);
+        GameObject window = Go("PlatformSwitcher", null, false);
         platformSwitcher = window.AddComponent<PlatformSwitcher>();
         platformSwitcher.targetFoldersNameListUrl = Setting("targetFoldersNameListUrl");
         ToggleGroup group = Add<ToggleGroup>(window.transform, "Platforms");

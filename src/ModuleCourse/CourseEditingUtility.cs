@@ -900,8 +900,7 @@ namespace ModuleCourse
         /// <returns></returns>
         public static string GetBundleSrcUrlByDirector(System.String srcFolderPath, DirectoryInfo di)
 		{
-			// With no root match and no bundle-typed file under "Windows", the directory path
-			// itself is returned unchanged.
+			// With no bundle-typed file under "Windows", the folder's own url is returned.
 			string _srcUrl = di.FullName;
 			//包含根目录的路径，则肯定是Lib文件夹，则需要加载全部2017-7-18
 			if (di.FullName.StartsWith(srcFolderPath))
@@ -911,7 +910,6 @@ namespace ModuleCourse
 				_srcUrl = di.FullName.Remove(0, Path.GetDirectoryName(srcFolderPath).Length + 1);
 				Debug.Log("程序内部的资源添加，直接减去根目录即可"+di.FullName+"---"+Application.streamingAssetsPath);
 			}
-			else
 			{
 				//还是得挑选出结构文件来
 				DirectoryInfo[] dirs = di.GetDirectories("Windows");

@@ -22,7 +22,14 @@ namespace UnityEngine.UI
 
     public class Text : Graphic
     {
-        public string text = "";
+        [SerializeField] private string m_Text = "";
+
+        /// <summary>As in the engine, null is kept as "".</summary>
+        public string text
+        {
+            get { return m_Text; }
+            set { m_Text = value ?? ""; }
+        }
     }
 
     public class Image : Graphic
