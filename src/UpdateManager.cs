@@ -257,7 +257,7 @@ public class UpdateManager : MonoBehaviour
                         {
                             ShowWindow();
                         }
-                        else if (canvasGroup.alpha > 0)
+                        else if (!ignoreIgnoreVersion)
                         {
                             CloseWindow();
                             TipsWinManager.Instance.ShowTips("没有更新的版本，有了一定第一时间通知你。");
