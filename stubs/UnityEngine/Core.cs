@@ -102,6 +102,7 @@ namespace UnityEngine
             {
                 lines.Add(pair.Key + "=" + pair.Value);
             }
+            Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
             File.WriteAllLines(FilePath, lines);
         }
     }
