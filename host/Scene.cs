@@ -13,7 +13,6 @@ public partial class Scene
     private readonly Dictionary<string, string> settings;
     private readonly Transform menu;
     private readonly List<GameObject> windowsToHide = new List<GameObject>();
-    private readonly Sprite blank = new Sprite("blank");
 
     private Scene(Dictionary<string, string> settings)
     {

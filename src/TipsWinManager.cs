@@ -14,8 +14,6 @@ public class TipsWinManager : MonoBehaviour
     public GameObject dyEllipsisTipsWin;
     public Text dyEllipsisTipsText;
 
-    private Coroutine hideCoroutine;
-
     private void Awake()
     {
         Instance = this;
@@ -25,14 +23,10 @@ public class TipsWinManager : MonoBehaviour
     {
         tipsText.text = msg;
         tipsWin.SetActive(true);
-        if (hideCoroutine != null)
-        {
-            StopAllCoroutines();
-            hideCoroutine = null;
-        }
+        StopAllCoroutines();
         if (seconds > 0)
         {
-            hideCoroutine = StartCoroutine(HideTips(seconds));
+            StartCoroutine(HideTips(seconds));
         }
     }
 

@@ -128,8 +128,8 @@ namespace ModuleCourse
         /// <summary>
         /// Builds a package name from the file's extension plus a platform suffix. For example,
         /// "D:\a\Bio.course" gives "D:\a\Bio.cpkWin" for Windows, "D:\a\Bio.cpkAn" for Android and
-        /// "D:\a\Bio.cpkWeb" for WebGL, the names the Export methods write. An unrecognised extension gets no package extension, only
-        /// the platform suffix.
+        /// "D:\a\Bio.cpkWeb" for WebGL, the names the Export methods write. An unrecognised
+        /// extension gets no package extension, only the platform suffix.
         /// </summary>
         internal static string GetPackageName(string mainFilePath, PlatformType platformType)
         {
