@@ -1,6 +1,4 @@
 using System.IO;
-using System.IO.Compression;
-using System.Linq;
 using System.Xml;
 using ModuleCourse;
 using Xunit;
@@ -27,11 +25,8 @@ public class CourseEditingUtilityTests
 
             CourseEditingUtility.ExportCourse(host.PathOf("Bio.course"), doc, PlatformType.Windows);
 
-            using (ZipArchive zip = ZipFile.OpenRead(host.PathOf("Bio.cpkWin")))
-            {
-                Assert.Equal(new[] { "Bio.course", "BioSrcs/Tree/Windows/tree.struct", "BioSrcs/Tree/tree.json", "BioSrcs/a.png" },
-                    zip.Entries.Select(e => e.FullName).OrderBy(n => n, System.StringComparer.Ordinal));
-            }
+            Assert.Equal(new[] { "Bio.course", "BioSrcs/Tree/Windows/tree.struct", "BioSrcs/Tree/tree.json", "BioSrcs/a.png" },
+                TestHost.Entries(host.PathOf("Bio.cpkWin")));
         }
     }
 

@@ -13,14 +13,6 @@ public class CourseEditorTests
     private const string C = W + "/Chapters";
     private const string L = W + "/CourseLines";
 
-    private static string[] Entries(string package)
-    {
-        using (ZipArchive zip = ZipFile.OpenRead(package))
-        {
-            return zip.Entries.Select(e => e.FullName).OrderBy(n => n, System.StringComparer.Ordinal).ToArray();
-        }
-    }
-
     private static void Write(string path, string text = "x")
     {
         Directory.CreateDirectory(Path.GetDirectoryName(path));
@@ -77,7 +69,7 @@ public class CourseEditorTests
             host.WaitUntil(() => Commands.Resolve("PlatformSwitcher/TargetFolder").GetComponent<Dropdown>().options.Count == 2);
             host.Run("pick PlatformSwitcher/TargetFolder 1", "toggle PlatformSwitcher/Platforms/PC on", "click PlatformSwitcher/EnterBtn");
 
-            Assert.Equal(new[] { "Bio.course", "BioSrcs/a.png" }, Entries(host.PathOf("Bio.cpkWin")));
+            Assert.Equal(new[] { "Bio.course", "BioSrcs/a.png" }, TestHost.Entries(host.PathOf("Bio.cpkWin")));
             Assert.Contains("OpenURL " + host.Dir, host.Output);
             using (ZipArchive zip = ZipFile.OpenRead(host.PathOf("Bio.cpkWin")))
             {
@@ -113,9 +105,9 @@ public class CourseEditorTests
 
             string[] common = { "Bio.course", "BioSrcs/Imp/Tree[struct]/tree.json", "BioSrcs/Imp/b.jpg" };
             Assert.Equal(common.Append("BioSrcs/Imp/Tree[struct]/Android/tree.struct").OrderBy(n => n, System.StringComparer.Ordinal),
-                Entries(host.PathOf("Bio.cpkAn")));
+                TestHost.Entries(host.PathOf("Bio.cpkAn")));
             Assert.Equal(common.Concat(new[] { "Android", "WebGL", "Windows" }.Select(p => "BioSrcs/Imp/Tree[struct]/" + p + "/tree.struct"))
-                .OrderBy(n => n, System.StringComparer.Ordinal), Entries(host.PathOf("Bio.cpk")));
+                .OrderBy(n => n, System.StringComparer.Ordinal), TestHost.Entries(host.PathOf("Bio.cpk")));
         }
     }
 
@@ -132,7 +124,7 @@ public class CourseEditorTests
 
             CourseEditingUtility.ExportCourse(host.PathOf("Bio.course"), doc, PlatformType.Windows);
 
-            Assert.Equal(new[] { "Bio.course", "BioSrcs/a.png" }, Entries(host.PathOf("Bio.cpkWin")));
+            Assert.Equal(new[] { "Bio.course", "BioSrcs/a.png" }, TestHost.Entries(host.PathOf("Bio.cpkWin")));
             Assert.Contains("BioSrcs/gone.png", host.Run("show Tips"));
         }
     }
@@ -208,7 +200,7 @@ public class CourseEditorTests
             {
                 host.Run("toggle CourseEditor/Library/UseLibToggle off");
             }
-            Assert.Equal(new[] { "Geo.course", "Lib/m.png" }, Entries(host.PathOf("Geo.cpkWin")));
+            Assert.Equal(new[] { "Geo.course", "Lib/m.png" }, TestHost.Entries(host.PathOf("Geo.cpkWin")));
         }
     }
 }

@@ -1,5 +1,4 @@
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Xml;
 using Xunit;
@@ -38,11 +37,7 @@ public class CourseLineEditorTests
 
             host.Run("click " + T + "ExportBtn", "toggle PlatformSwitcher/Platforms/PC on", "click PlatformSwitcher/EnterBtn");
 
-            using (ZipArchive zip = ZipFile.OpenRead(host.PathOf("Line.clpkWin")))
-            {
-                Assert.Equal(new[] { "Line.courseline", "LineSrcs/a.png", "LineSrcs/b.txt" },
-                    zip.Entries.Select(e => e.FullName).OrderBy(n => n, System.StringComparer.Ordinal));
-            }
+            Assert.Equal(new[] { "Line.courseline", "LineSrcs/a.png", "LineSrcs/b.txt" }, TestHost.Entries(host.PathOf("Line.clpkWin")));
         }
     }
 

@@ -1,5 +1,4 @@
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Xml;
 using Xunit;
@@ -9,14 +8,6 @@ public class SubjectEditorTests
     private const string T = "SubjectWindow/Toolbar/";
     private const string E = "SubjectWindow/SubjectEditor/CourseEditWin/";
     private const string Export = "click " + T + "ExportBtn";
-
-    private static string[] Entries(string package)
-    {
-        using (ZipArchive zip = ZipFile.OpenRead(package))
-        {
-            return zip.Entries.Select(e => e.FullName).OrderBy(n => n, System.StringComparer.Ordinal).ToArray();
-        }
-    }
 
     /// <summary>CellSrcs with a.png and Import/ holding c.jpg and a bundle folder with two platforms.</summary>
     private static string MakeSrcs(TestHost host)
@@ -52,7 +43,7 @@ public class SubjectEditorTests
             host.Run(Export, "toggle PlatformSwitcher/Platforms/PC on", "click PlatformSwitcher/EnterBtn");
 
             Assert.Equal(new[] { "Cell.subject", "CellSrcs/Import/Tree[struct]/Windows/tree.struct", "CellSrcs/Import/c.jpg", "CellSrcs/a.png" },
-                Entries(host.PathOf("Cell.spkWin")));
+                TestHost.Entries(host.PathOf("Cell.spkWin")));
         }
     }
 
@@ -71,14 +62,14 @@ public class SubjectEditorTests
             Assert.Contains("该路径下已存在同名包，是否覆盖？", host.Run(Export, "click PlatformSwitcher/EnterBtn", "show Msg"));
             Assert.Equal("old", File.ReadAllText(pc));
             host.Run("click Msg/Window/OkBtn");
-            Assert.Equal(new[] { "Cell.subject", "CellSrcs/a.png" }, Entries(pc));
+            Assert.Equal(new[] { "Cell.subject", "CellSrcs/a.png" }, TestHost.Entries(pc));
 
             File.Delete(pc);
             host.Run("toggle " + T + "UsingSrcLib on", "click " + T + "SetSrcRootPathBtn", "choose " + host.PathOf("NoLib"));
             Assert.Contains("课程资源文件夹不存在", host.Run(Export, "click PlatformSwitcher/EnterBtn", "show Msg", "click Msg/Window/OkBtn"));
             host.Run("click " + T + "SetSrcRootPathBtn", "choose " + srcs, Export, "click PlatformSwitcher/EnterBtn");
             host.WaitUntil(() => File.Exists(pc));
-            Assert.Equal(new[] { "Cell.subject", "CellSrcs/a.png" }, Entries(pc));
+            Assert.Equal(new[] { "Cell.subject", "CellSrcs/a.png" }, TestHost.Entries(pc));
             host.Run("toggle " + T + "UsingSrcLib off");
 
             Directory.Delete(srcs, true);

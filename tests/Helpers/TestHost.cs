@@ -3,6 +3,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -69,6 +71,15 @@ public sealed class TestHost : IDisposable
             commands.Wait(0.02);
         }
         Assert.True(condition(), "timed out waiting");
+    }
+
+    /// <summary>The entries of a package, in ordinal order.</summary>
+    public static string[] Entries(string package)
+    {
+        using (ZipArchive zip = ZipFile.OpenRead(package))
+        {
+            return zip.Entries.Select(e => e.FullName).OrderBy(n => n, StringComparer.Ordinal).ToArray();
+        }
     }
 
     public string Output
