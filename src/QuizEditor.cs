@@ -690,5 +690,6 @@ public class QuizEditor : MonoBehaviour
         }
 
         pageText.text = "";
+        quizBodyRectTran.gameObject.SetActive(false);
     }
 }

@@ -478,8 +478,13 @@ public class TextEditor : MonoBehaviour
     public void SaveText(Action doneAction = null)
     {
         string str;
-        // Any parsed paragraphs are saved with their tags; only when none exist is the raw input
-        // text saved untagged.
+        // In input mode the field is parsed first, as the switch to paragraph mode does, so what it
+        // holds is saved. Parsed paragraphs are saved with their tags; only when none exist is the
+        // raw input text saved untagged.
+        if (inputModeToggle.isOn)
+        {
+            ParseInputField();
+        }
         if (paraList.Count >0)//读取层级
         {
             str = "";

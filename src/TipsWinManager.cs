@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// 提示窗口：提示显示几秒后隐藏（0秒则留到下一条提示）；等待提示一直显示，直到取消
+/// 提示窗口：提示显示几秒后隐藏（0秒或更少按默认的2秒）；等待提示一直显示，直到取消
 /// </summary>
 public class TipsWinManager : MonoBehaviour
 {
@@ -24,10 +24,7 @@ public class TipsWinManager : MonoBehaviour
         tipsText.text = msg;
         tipsWin.SetActive(true);
         StopAllCoroutines();
-        if (seconds > 0)
-        {
-            StartCoroutine(HideTips(seconds));
-        }
+        StartCoroutine(HideTips(seconds > 0 ? seconds : 2f));
     }
 
     private IEnumerator HideTips(float seconds)

@@ -203,4 +203,51 @@ public class CourseEditorTests
             Assert.Equal(new[] { "Geo.course", "Lib/m.png" }, TestHost.Entries(host.PathOf("Geo.cpkWin")));
         }
     }
+
+    [Fact]
+    public void ExitAfterAnEditOffersToSaveAndSaveWritesTheEdit()
+    {
+        using (TestHost host = new TestHost())
+        {
+            NewCourse(host);
+            string asked = host.Run("type " + W + "/Title/name Biology", "click " + C + "/AddChapterBtn",
+                "click CourseEditor/Toolbar/BackBtn", "show Msg");
+            Assert.Contains("是否保存并退出当前课程的编辑", asked);
+            Assert.Contains("不保存", asked);
+
+            Assert.Contains("CourseEditor is hidden", host.Run("click Msg/Window/OkBtn", "show CourseEditor"));
+            Assert.Equal("Biology", Saved(host).DocumentElement.GetAttribute("name"));
+            Assert.Single(Attrs(Saved(host), "course/content/chapter", "name"));
+
+            // Opened and not edited: the plain prompt.
+            Assert.Contains("是否退出课程编辑", host.Run("click Menu/CourseBtn", "click CourseEditor/Toolbar/OpenBtn",
+                "choose " + host.PathOf("Bio.course"), "click CourseEditor/Toolbar/BackBtn", "show Msg"));
+        }
+    }
+
+    [Fact]
+    public void SaveAfterACancelledNewWritesNothing()
+    {
+        using (TestHost host = new TestHost())
+        {
+            string printed = host.Run("click Menu/CourseBtn", "click CourseEditor/Toolbar/NewBtn", "cancel", "click CourseEditor/Toolbar/SaveBtn");
+
+            Assert.DoesNotContain("Exception", printed);
+            Assert.Contains("没有正在编辑的课程", printed);
+            Assert.Empty(Directory.GetFiles(host.Dir));
+        }
+    }
+
+    [Fact]
+    public void ACourseImportNamesABundleSourceAfterItsFolder()
+    {
+        using (TestHost host = new TestHost())
+        {
+            NewCourse(host);
+            Write(host.PathOf("BioSrcs/Imp/Ch/Sub/Bone[struct]/Windows/bone.struct"));
+            host.Run("click " + W + "/Title/ImportBtn", "choose " + host.PathOf("BioSrcs/Imp"), "wait 0.05", "click CourseEditor/Toolbar/SaveBtn");
+
+            Assert.Equal(new[] { "Bone[struct]" }, Attrs(Saved(host), "course/content/chapter/subject/src", "name"));
+        }
+    }
 }

@@ -55,4 +55,33 @@ public class CourseLineEditorTests
             Assert.DoesNotContain("LineSrcs/a.png", host.Run("show " + E + "Sources"));
         }
     }
+
+    [Fact]
+    public void SaveWithNothingOpenWritesNothing()
+    {
+        using (TestHost host = new TestHost())
+        {
+            string printed = host.Run("click Menu/CourseLineBtn", "click " + T + "NewBtn", "cancel", "click " + T + "SaveBtn");
+
+            Assert.DoesNotContain("Exception", printed);
+            Assert.Contains("没有正在编辑的课程", printed);
+            Assert.Empty(Directory.GetFiles(host.Dir));
+        }
+    }
+
+    [Fact]
+    public void AFolderImportNamesABundleSourceAfterItsFolder()
+    {
+        using (TestHost host = new TestHost())
+        {
+            Directory.CreateDirectory(host.PathOf("Imp/Tree[struct]/Windows"));
+            File.WriteAllText(host.PathOf("Imp/Tree[struct]/Windows/tree.struct"), "w");
+            host.Run("click Menu/CourseLineBtn", "click " + T + "NewBtn", "choose " + host.PathOf("Line.courseline"),
+                "click " + T + "ImportFromFolderBtn", "choose " + host.PathOf("Imp"), "wait 0.05", "click " + T + "SaveBtn");
+
+            XmlDocument doc = new XmlDocument();
+            doc.Load(host.PathOf("Line.courseline"));
+            Assert.Equal("Tree[struct]", ((XmlElement)doc.SelectSingleNode("courseLine/src")).GetAttribute("name"));
+        }
+    }
 }

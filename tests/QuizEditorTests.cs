@@ -82,4 +82,16 @@ public class QuizEditorTests
             Assert.False(File.Exists(host.PathOf("C.qzx")));
         }
     }
+
+    [Fact]
+    public void AfterQuitAndReopenThePageBodyIsHidden()
+    {
+        using (TestHost host = new TestHost())
+        {
+            string shown = host.Run("click Menu/QuizBtn", "click " + Bar + "NewPaperBtn", "choose " + host.PathOf("P.qzx"),
+                "click " + Bar + "BackBtn", "click Msg/Window/OtherBtn", "click Menu/QuizBtn", "show QuizEditor/Body");
+
+            Assert.Contains("QuizEditor/Body is hidden", shown);
+        }
+    }
 }

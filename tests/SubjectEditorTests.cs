@@ -76,4 +76,18 @@ public class SubjectEditorTests
             Assert.Contains("课程文件或课程资源文件夹不存在", host.Run(Export, "click PlatformSwitcher/EnterBtn", "show Msg"));
         }
     }
+
+    [Fact]
+    public void TheFolderImportsWaitTipOfZeroSecondsClearsAfterTheDefaultTime()
+    {
+        using (TestHost host = new TestHost())
+        {
+            string srcs = MakeSrcs(host);
+            host.Run("click Menu/SubjectBtn", "click " + T + "NewBtn", "choose " + host.PathOf("Cell.subject"),
+                "click " + T + "ImportFromFolderBtn", "choose " + Path.Combine(srcs, "Import"));
+            Assert.Contains("正在自动生成主题课", host.Run("show Tips"));
+
+            Assert.DoesNotContain("正在自动生成主题课", host.Run("wait 2.1", "show Tips"));
+        }
+    }
 }

@@ -47,4 +47,18 @@ public class TextEditorTests
             }
         }
     }
+
+    [Fact]
+    public void ALineTypedInInputModeAfterOpeningIsSavedAndOpenedLinesKeepTheirLevels()
+    {
+        using (TestHost host = new TestHost())
+        {
+            string t = host.PathOf("plants.txt");
+            File.WriteAllText(t, "<size=34><b>Plants</b></size>\n<size=28><b>Roots</b></size>\n");
+            host.Run("click Menu/TextBtn", "click " + Bar + "OpenTextBtn", "choose " + t,
+                "type TextEditor/Content Plants\\nRoots\\nLeaves grow.\\n", "click " + Bar + "SaveBtn");
+
+            Assert.Equal("<size=34><b>Plants</b></size>\n<size=28><b>Roots</b></size>\n<size=24>Leaves grow.</size>\n", File.ReadAllText(t));
+        }
+    }
 }

@@ -454,19 +454,19 @@ namespace ModuleCourse
             InputField courseNameIF = transform.Find("CourseEditWin/Title/name").GetComponent<InputField>();
             courseNameIF.text = curCourse.name;
             courseNameIF.onValueChanged.RemoveAllListeners();
-            courseNameIF.onValueChanged.AddListener(delegate (string str) { curCourse.name = str; });
+            courseNameIF.onValueChanged.AddListener(delegate (string str) { curCourse.name = str; haveChanged = true; });
 
             //课程简介的文本输入框的处理
             InputField courseIntroIF = transform.Find("CourseEditWin/Title/intro").GetComponent<InputField>();
             courseIntroIF.text = curCourse.intro;
             courseIntroIF.onValueChanged.RemoveAllListeners();
-            courseIntroIF.onValueChanged.AddListener(delegate (string _str) { curCourse.intro = _str; });
+            courseIntroIF.onValueChanged.AddListener(delegate (string _str) { curCourse.intro = _str; haveChanged = true; });
 
             //课程标签的文本输入框的处理
             InputField tagsIF = transform.Find("CourseEditWin/Title/tags").GetComponent<InputField>();
             tagsIF.text = curCourse.tags;
             tagsIF.onValueChanged.RemoveAllListeners();
-            tagsIF.onValueChanged.AddListener(delegate (string _str) { curCourse.tags = _str; });
+            tagsIF.onValueChanged.AddListener(delegate (string _str) { curCourse.tags = _str; haveChanged = true; });
 
             //章节视图中所有章元素并列显示和 添加章节功能
             addChapterButtonRectTran = Instantiate(addChapterButtonRectTranPrefab, chapterPaContent);
@@ -498,6 +498,8 @@ namespace ModuleCourse
             }
             UpdateUpDownBtnsListInterable(courseLinePaContent, 0, 1);
             myCourseLineUpdateLayout.Refresh(true);
+            // Building the rows marks a change; a course just created or opened has none yet.
+            haveChanged = false;
         }
 
         #region 创建章-》主题-》资源
@@ -614,6 +616,7 @@ namespace ModuleCourse
         {
             Destroy(_chapterRT.gameObject);
             _chapter.parentCourse.chapters.Remove(_chapter);
+            haveChanged = true;
             myCourseUpdateLayout.Refresh(true);
         }
 
@@ -703,6 +706,7 @@ namespace ModuleCourse
         {
             Destroy(_subjectRT.gameObject);
             _sub.parentChapter.subjects.Remove(_sub);
+            haveChanged = true;
             myCourseUpdateLayout.Refresh(true);
         }
 
@@ -807,6 +811,7 @@ namespace ModuleCourse
         {
             Destroy(_srcRT.gameObject);
             _src.parentSubject.sources.Remove(_src);
+            haveChanged = true;
             myCourseUpdateLayout.Refresh(true);
         }
 
@@ -814,6 +819,7 @@ namespace ModuleCourse
         {
             Destroy(_srcRT.gameObject);
             _src.parentCourseLine.sources.Remove(_src);
+            haveChanged = true;
             myCourseUpdateLayout.Refresh(true);
         }
 
@@ -827,7 +833,7 @@ namespace ModuleCourse
         /// <param name="path">保存课程内容的xml路径“/课程名.course”</param>
         public void SaveCourse(string path = "" , Action _actionAfterSaving = null)
         {
-            Debug.Log("curCourse.tags " + curCourse.tags);
+            Debug.Log("curCourse.tags " + (curCourse != null ? curCourse.tags : ""));
             // An empty path means "save where the course already lives". The file dialog is used
             // only when no path is known yet.
             if (path == "")
@@ -871,6 +877,7 @@ namespace ModuleCourse
         /// </summary>
         private void UpdateCoursesXDoc()
         {
+            haveChanged = false;
             root.Attributes["name"].Value = curCourse.name;
             root.SelectSingleNode("intro").InnerText = curCourse.intro;//保存课程简要信息,用于展示
             XmlNode tagsNode = root.SelectSingleNode("tags");
@@ -1154,6 +1161,7 @@ namespace ModuleCourse
         {
             Destroy(rtT.gameObject);
             courseLine.parentCourse.courseLines.Remove(courseLine);
+            haveChanged = true;
             myCourseLineUpdateLayout.Refresh(true);
         }
 
@@ -1185,6 +1193,8 @@ namespace ModuleCourse
             InputField tagsIF = transform.Find("CourseEditWin/Title/tags").GetComponent<InputField>();
             tagsIF.text = "";
             tagsIF.onValueChanged.RemoveAllListeners();
+
+            haveChanged = false;
         }
 
         public void ExitEdittingCourse()
@@ -1305,7 +1315,7 @@ namespace ModuleCourse
                         if (CourseEditingUtility.IsSrc(bundleSubFolders[k].FullName))
                         {//如果是bundle文件
                             TFEditableSource u = new TFEditableSource("",
-                                Path.GetDirectoryName(bundleSubFolders[k].Name),
+                                bundleSubFolders[k].Name,
                                 CourseEditingUtility.GetBundleSrcUrlByDirector(srcRootFolderPath, bundleSubFolders[k]), "", true, s);
                         }
                     }
@@ -1350,7 +1360,7 @@ namespace ModuleCourse
                     if (CourseEditingUtility.IsSrc(bundleSubFolders[k].FullName))
                     {//如果是bundle文件
                         TFEditableSource u = new TFEditableSource("",
-                            Path.GetDirectoryName(bundleSubFolders[k].Name),
+                            bundleSubFolders[k].Name,
                             CourseEditingUtility.GetBundleSrcUrlByDirector(srcRootFolderPath, bundleSubFolders[k]), "", true, s);
                     }
                 }
@@ -1387,7 +1397,7 @@ namespace ModuleCourse
                 if (CourseEditingUtility.IsSrc(bundleSubFs[k].FullName))
                 {//如果是bundle文件
                     TFEditableSource u = new TFEditableSource("",
-                        Path.GetDirectoryName(bundleSubFs[k].Name),
+                        bundleSubFs[k].Name,
                         CourseEditingUtility.GetBundleSrcUrlByDirector(srcRootFolderPath, bundleSubFs[k]),
                         "", true, _targetSub);
                     AddSrcItemToSubject(u, _subjectPaContent);
@@ -1422,7 +1432,7 @@ namespace ModuleCourse
                 if (CourseEditingUtility.IsSrc(bundleSubFs[k].FullName))
                 {//如果是bundle文件
                     TFEditableSource u = new TFEditableSource("",
-                        Path.GetDirectoryName(bundleSubFs[k].Name),
+                        bundleSubFs[k].Name,
                         CourseEditingUtility.GetBundleSrcUrlByDirector(srcRootFolderPath, bundleSubFs[k]),
                          "", true, _targetCourseLine);
                     AddSrcItemToCourseLine(u, _courseLinePaContent);
@@ -1569,6 +1579,7 @@ namespace ModuleCourse
         /// buttons, are skipped but still count in the length. For a chapter list called with (0,
         /// 1) and holding 3 chapters plus the add button, len is 4. Row 0 gets up off and down on.
         /// Row 1 gets both on. Row 2 gets up on and down off, because 2 &lt; 4 - 1 - 1 is false.
+        /// Every call also marks the course as changed.
         /// </summary>
         private void UpdateUpDownBtnsListInterable(Transform _parentTran, int excludeCntAtStart = 1, int excludeCntAtLast = 0)
         {
@@ -1584,6 +1595,8 @@ namespace ModuleCourse
                     _parentTran.GetChild(s).Find("Title/DownBtn").GetComponent<Button>().interactable = (s < len - 1 - excludeCntAtLast);
                 }
             }
+
+            haveChanged = true;
         }
         #endregion
         #endregion

@@ -495,9 +495,7 @@ namespace ModuleCourse
 
         public void SaveCourseLine(string path = "", Action _actionAfterSaving = null)
         {
-            // curCourseLine is read before any null check, so calling this with no course line
-            // loaded throws.
-            Debug.Log("curCourseLine : " + curCourseLine.name);
+            Debug.Log("curCourseLine : " + (curCourseLine != null ? curCourseLine.name : ""));
 
             if (path == "")
             {
@@ -739,9 +737,7 @@ namespace ModuleCourse
             {
                 if (CourseEditingUtility.IsSrc(ds[i].FullName))
                 {
-                    // Path.GetDirectoryName of a bare folder name gives an empty string, so bundle
-                    // sources here start with an empty name.
-                    TFEditableSource src = new TFEditableSource("", Path.GetDirectoryName(ds[i].Name),
+                    TFEditableSource src = new TFEditableSource("", ds[i].Name,
                         CourseEditingUtility.GetBundleSrcUrlByDirector(srcRootFolderPath, ds[i]), "",true, curCourseLine);
                     AddSrcItemToCourseLine(src, sourcesPaContent);
                 }
