@@ -9,6 +9,8 @@ public class TipsWinManager : MonoBehaviour
 {
     public static TipsWinManager Instance;
 
+    private const float defaultSeconds = 2f;
+
     public GameObject tipsWin;
     public Text tipsText;
     public GameObject dyEllipsisTipsWin;
@@ -19,12 +21,12 @@ public class TipsWinManager : MonoBehaviour
         Instance = this;
     }
 
-    public void ShowTips(string msg, float seconds = 2f)
+    public void ShowTips(string msg, float seconds = defaultSeconds)
     {
         tipsText.text = msg;
         tipsWin.SetActive(true);
         StopAllCoroutines();
-        StartCoroutine(HideTips(seconds > 0 ? seconds : 2f));
+        StartCoroutine(HideTips(seconds > 0 ? seconds : defaultSeconds));
     }
 
     private IEnumerator HideTips(float seconds)
