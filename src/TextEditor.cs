@@ -478,10 +478,10 @@ public class TextEditor : MonoBehaviour
     public void SaveText(Action doneAction = null)
     {
         string str;
-        // In input mode the field is parsed first, as the switch to paragraph mode does, so what it
-        // holds is saved. Parsed paragraphs are saved with their tags; only when none exist is the
-        // raw input text saved untagged.
-        if (inputModeToggle.isOn)
+        // In input mode a text that already has paragraphs (opened from a file, or put into
+        // paragraph mode) is parsed first, as the switch to paragraph mode does, so what the field
+        // holds is saved with its tags; a text never split into paragraphs is saved as typed.
+        if (inputModeToggle.isOn && paraList.Count > 0)
         {
             ParseInputField();
         }

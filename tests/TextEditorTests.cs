@@ -49,6 +49,19 @@ public class TextEditorTests
     }
 
     [Fact]
+    public void ANewTextTypedOnlyInInputModeIsSavedAsTyped()
+    {
+        using (TestHost host = new TestHost())
+        {
+            string t = host.PathOf("new.txt");
+            host.Run("click Menu/TextBtn", "click " + Bar + "NewTextBtn", "type TextEditor/Content Gamma\\nDelta",
+                "click " + Bar + "BackBtn", "click Msg/Window/OkBtn", "choose " + t);
+
+            Assert.Equal("Gamma\nDelta", File.ReadAllText(t));
+        }
+    }
+
+    [Fact]
     public void ALineTypedInInputModeAfterOpeningIsSavedAndOpenedLinesKeepTheirLevels()
     {
         using (TestHost host = new TestHost())
