@@ -44,6 +44,7 @@ public class FileDownloader : MonoBehaviour
         if (!string.IsNullOrEmpty(headRequest.error))
         {
             Debug.Log("获取不到资源文件." + headRequest.error);
+            headRequest.Dispose();
             //加载完成回调 到SaveData
             if (checkedAction != null)
             {
@@ -100,6 +101,7 @@ public class FileDownloader : MonoBehaviour
         if (!string.IsNullOrEmpty(headRequest.error))
         {
             Debug.LogError("下载出错：" + headRequest.error);
+            headRequest.Dispose();
             yield break;
         }
         ulong totalLength = ulong.Parse(headRequest.GetResponseHeader("Content-Length"));
@@ -148,17 +150,17 @@ public class FileDownloader : MonoBehaviour
                         
                         Debug.LogError("下载失败" + Request.error);
                     }
-                    // The restarted download reads the grown file length and continues from there;
-                    // this outer loop then resumes and checks the aborted request.
+                    // The restarted download reads the grown file length, continues from there and
+                    // reports the result; the aborted request is only released.
                     yield return StartCoroutine(DownLoadRemotePackage(loadPath, savePath, sliderProgress, loadedAction));
+                    Request.Dispose();
+                    yield break;
                 }
                 loading = true;
                 yield return null;
             }
         }
 
-        // An aborted request carries an error, so after a chunk restart only the inner call
-        // reports success.
         if (string.IsNullOrEmpty(Request.error))
         {
             Debug.Log("下载成功" + savePath);
@@ -167,6 +169,10 @@ public class FileDownloader : MonoBehaviour
             {
                 loadedAction();
             }
+        }
+        else
+        {
+            Debug.LogError("下载失败" + Request.error);
         }
         loading = false; // 下载完成注销
         Request.Dispose();
@@ -189,6 +195,8 @@ public class FileDownloader : MonoBehaviour
         if (!string.IsNullOrEmpty(headRequest.error))
         {
             Debug.LogError("获取不到资源文件");
+            loadedFail?.Invoke(headRequest.error);
+            headRequest.Dispose();
             yield break;
         }
         ulong totalLength = ulong.Parse(headRequest.GetResponseHeader("Content-Length"));
@@ -231,6 +239,8 @@ public class FileDownloader : MonoBehaviour
 
                     }
                     yield return StartCoroutine(DownLoadRemotePackage(loadPath, savePath, loadedAction, _progress, loadedFail));
+                    Request.Dispose();
+                    yield break;
                 }
                 loading = true;
                 yield return null;

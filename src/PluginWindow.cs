@@ -106,7 +106,7 @@ public class PluginWindow : MonoBehaviour
             // Request and wait for webRequest
             yield return webRequest.SendWebRequest();
 
-            if (webRequest.isNetworkError)
+            if (webRequest.isNetworkError || webRequest.isHttpError)
             {
                 Debug.Log("Download Error: " + webRequest.error);
                 countCheckedRemotePackage = 0;
@@ -117,8 +117,8 @@ public class PluginWindow : MonoBehaviour
                 string text = webRequest.downloadHandler.text;
                 Debug.Log("Received: " + text);
                 // Entries must be separated by CRLF. A list saved with bare LF comes back as one
-                // entry, and a trailing CRLF yields an empty last entry that still gets a row.
-                string[] strArray = text.Split(new string[] { "\r\n" }, StringSplitOptions.None);
+                // entry; empty entries, such as the one after a trailing CRLF, get no row.
+                string[] strArray = text.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
                 countCheckedRemotePackage = strArray.Length;
                 Debug.Log("远程版本总数：" + countCheckedRemotePackage);
                 for (int i = 0; i < strArray.Length; i++)
@@ -256,9 +256,9 @@ public class PluginWindow : MonoBehaviour
             }
         }
         // Counts down once per remote entry as each check callback runs, so local packages are
-        // listed only after every remote row exists. On a network error the count is zero and the
-        // local list shows at once. If a FileDownloader is absent or a callback never fires, the
-        // count stays above zero and loadedAction never runs.
+        // listed only after every remote row exists. On a network or HTTP error the count is zero
+        // and the local list shows at once. If a FileDownloader is absent or a callback never
+        // fires, the count stays above zero and loadedAction never runs.
         while (countCheckedRemotePackage > 0)
         {
             yield return 0;
@@ -276,8 +276,7 @@ public class PluginWindow : MonoBehaviour
 
     /// <summary>
     /// Streams straight to a file through DownloadHandlerFile and updates the slider every frame.
-    /// loadedAction runs even after a network or HTTP error, so callers treat failure like
-    /// completion.
+    /// After a network or HTTP error the error is logged and loadedAction does not run.
     /// </summary>
     IEnumerator DownLoadRemotePackage(string uri, string downloadFileName, Slider sliderProgress, Action loadedAction)
     {
@@ -298,7 +297,10 @@ public class PluginWindow : MonoBehaviour
             }
 
             if (downloader.isNetworkError || downloader.isHttpError)
+            {
                 Debug.LogError(downloader.error);
+                yield break;
+            }
             else
             {
                 print("下载结束");

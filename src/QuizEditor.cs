@@ -95,12 +95,15 @@ public class QuizEditor : MonoBehaviour
     {
         if (haveChanged)
         {
-            // If the save fails validation, SaveQZX only shows a message, but the next action
-            // still runs and the edits are dropped.
+            // A save that fails its checks only shows a message and keeps haveChanged, so the edits
+            // stay and the next action does not run.
             MsgWinManager.Instance.ShowMsg("是否保存当前试题", "保存", "不保存", () =>
             {
                 SaveQZX();
-                NewQuizFile();
+                if (!haveChanged)
+                {
+                    NewQuizFile();
+                }
             }, NewQuizFile);
         }
         else
@@ -150,7 +153,10 @@ public class QuizEditor : MonoBehaviour
             MsgWinManager.Instance.ShowMsg("是否保存当前试题", "保存", "不保存", () =>
             {
                 SaveQZX();
-                OpenQuizFile();
+                if (!haveChanged)
+                {
+                    OpenQuizFile();
+                }
             }, OpenQuizFile);
         }
         else
@@ -168,8 +174,8 @@ public class QuizEditor : MonoBehaviour
         FileBrowser.SetDefaultFilter(".qzx");
         FileBrowser.ShowLoadDialog(_path =>
             {
-                qzxPath = _path;
                 LoadQuizXDoc(_path);
+                qzxPath = _path;
                 quizBodyRectTran.gameObject.SetActive(true);
                 ShowQuiz(0);
             }, null, false, Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "打开试卷",
@@ -182,8 +188,11 @@ public class QuizEditor : MonoBehaviour
     /// <param name="path"></param>
     private void LoadQuizXDoc(string path)
     {
-        quizDoc = new XmlDocument();
-        quizDoc.Load(path);
+        // Loaded into its own document first, so a file that fails to load (and throws) leaves the
+        // open paper as it was.
+        XmlDocument doc = new XmlDocument();
+        doc.Load(path);
+        quizDoc = doc;
 
         // Null if the top element is not named "Root". Later calls then act as if no paper is
         // open.
@@ -198,9 +207,8 @@ public class QuizEditor : MonoBehaviour
         if (willInsertNum != -1)
         {
             XmlElement pageEle = quizDoc.CreateElement("Page");
-            // The id is the page count before insertion, not the position, so ids can repeat or
-            // fall out of order after inserts in the middle.
-            pageEle.SetAttribute("id", quizXDocRootEle.ChildNodes.Count.ToString());
+            // The id is the position the page takes; pages after it keep the ids they were saved with.
+            pageEle.SetAttribute("id", willInsertNum.ToString());
             pageEle.SetAttribute("tip", analyseIF.text);
 
             //试题题干
@@ -256,9 +264,7 @@ public class QuizEditor : MonoBehaviour
             curQuizNum < quizXDocRootEle.ChildNodes.Count) //只是修改XML中的节点，创建新节点时调用 NewQuizXMLNode();
         {
             XmlElement pageEle = quizXDocRootEle.ChildNodes[curQuizNum] as XmlElement;
-            // Uses the page count here as well, so editing a page overwrites its id with the
-            // total.
-            pageEle.SetAttribute("id", quizXDocRootEle.ChildNodes.Count.ToString());
+            pageEle.SetAttribute("id", curQuizNum.ToString());
             pageEle.SetAttribute("tip", analyseIF.text);
 
             //question
@@ -304,7 +310,10 @@ public class QuizEditor : MonoBehaviour
             MsgWinManager.Instance.ShowMsg("是否保存当前试题", "保存", "不保存", () =>
             {
                 SaveQZX();
-                CreateQuizUI();
+                if (!haveChanged)
+                {
+                    CreateQuizUI();
+                }
             }, () =>
             {
                 CreateQuizUI();
@@ -418,6 +427,24 @@ public class QuizEditor : MonoBehaviour
     /// </summary>
     public void PreQuiz()
     {
+        if (haveChanged)
+        {
+            // Edits to the page shown are saved, or dropped, before another page is shown.
+            MsgWinManager.Instance.ShowMsg("是否保存当前试题", "保存", "不保存", () =>
+            {
+                SaveQZX();
+                if (!haveChanged)
+                {
+                    PreQuiz();
+                }
+            }, () =>
+            {
+                haveChanged = false;
+                PreQuiz();
+            });
+            return;
+        }
+
         // Moving below 0 is undone without redrawing. The buttons are disabled at the ends anyway.
         curQuizNum--;
         if (curQuizNum >= 0)
@@ -437,6 +464,24 @@ public class QuizEditor : MonoBehaviour
     /// </summary>
     public void NextQuiz()
     {
+        if (haveChanged)
+        {
+            // Edits to the page shown are saved, or dropped, before another page is shown.
+            MsgWinManager.Instance.ShowMsg("是否保存当前试题", "保存", "不保存", () =>
+            {
+                SaveQZX();
+                if (!haveChanged)
+                {
+                    NextQuiz();
+                }
+            }, () =>
+            {
+                haveChanged = false;
+                NextQuiz();
+            });
+            return;
+        }
+
         curQuizNum++;
         if (curQuizNum < quizXDocRootEle.ChildNodes.Count)
         {
@@ -492,10 +537,21 @@ public class QuizEditor : MonoBehaviour
     /// <param name="num"></param>
     public void ShowQuiz(int num)
     {
+        // What is shown next is what the file holds.
+        haveChanged = false;
         if (quizXDocRootEle == null || quizXDocRootEle.ChildNodes.Count == 0)
         {
             TipsWinManager.Instance.ShowTips("没有题目可供显示", 3);
             curQuizNum = -1;
+            // No page is left to show: the last one's texts and options go, and the buttons follow
+            // the empty paper.
+            titleIF.SetTextWithoutNotify("");
+            analyseIF.SetTextWithoutNotify("");
+            for (int i = 2; i < optionsParent.childCount - 1; i++)
+            {
+                Destroy(optionsParent.GetChild(i).gameObject);
+            }
+            UpdateBtnStatus();
             return;
         }
 
@@ -633,7 +689,7 @@ public class QuizEditor : MonoBehaviour
     private void SaveXML(XmlDocument _quizXDoc, string qzxPath, Action _actionAfterSaving = null)
     {
         // UTF8Encoding(false) writes no byte order mark, and the declaration still says utf-8.
-        StreamWriter xmlWriter = new StreamWriter(qzxPath, false, new UTF8Encoding(false));
+        using StreamWriter xmlWriter = new StreamWriter(qzxPath, false, new UTF8Encoding(false));
         _quizXDoc.Save(xmlWriter);
         xmlWriter.Dispose();
         xmlWriter.Close();
@@ -654,8 +710,11 @@ public class QuizEditor : MonoBehaviour
             MsgWinManager.Instance.ShowMsg("是否保存当前试题并退出", "保存", "不保存", () =>
             {
                 SaveQZX();
-                gameObject.SetActive(false);
-                ResetPara();
+                if (!haveChanged)
+                {
+                    gameObject.SetActive(false);
+                    ResetPara();
+                }
             }, () =>
             {
                 gameObject.SetActive(false);

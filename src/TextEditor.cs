@@ -228,7 +228,8 @@ public class TextEditor : MonoBehaviour
         string[] split = str.Split('\n');
         for (int i = 0, length = split.Length; i < length; i++)
         {
-            string pStr = split[i];
+            // A line ending in CRLF keeps no carriage return, so its right label sits at the end.
+            string pStr = split[i].TrimEnd('\r');
             if (pStr != "")
             {
                 ParaLevel paraLevel = ParseParaLevel(pStr);
@@ -294,6 +295,8 @@ public class TextEditor : MonoBehaviour
             Destroy(paraRectTransParent.GetChild(i).gameObject);
         }
         paraTextsList.Clear();
+        // The rows are new, so the selection starts again at the first one.
+        curParaNum = 0;
         for (int i = 0, length = paraList.Count; i < length; i++)//加载当前的
         {
             // Copied so each listener captures its own index rather than the shared loop variable.
@@ -463,8 +466,8 @@ public class TextEditor : MonoBehaviour
 
     void SetHeadLevel(ParaLevel paraLevel)
     {
-        // With no paragraphs or a stale index, the level list is not updated but the next line
-        // still indexes the text and paragraph lists.
+        // With no paragraphs the level list is not updated, but the next line still indexes the
+        // text and paragraph lists.
         if (curParaNum < paraLevelList.Count)
         {
             paraLevelList[curParaNum] = paraLevel;

@@ -17,12 +17,12 @@ public class PluginWindowTests
         return data;
     }
 
-    /// <summary>The served folder: Config.txt (CRLF) names Beta.unitypackage and Delta.zip.</summary>
+    /// <summary>The served folder: Config.txt (CRLF, one after each line) names Beta.unitypackage and Delta.zip.</summary>
     private static string Served()
     {
         string root = Directory.CreateTempSubdirectory("plugins-www-").FullName;
         string projects = Directory.CreateDirectory(Path.Combine(root, "Static", "ISVRProjects")).FullName;
-        File.WriteAllText(Path.Combine(projects, "Config.txt"), "Beta.unitypackage\r\nDelta.zip");
+        File.WriteAllText(Path.Combine(projects, "Config.txt"), "Beta.unitypackage\r\nDelta.zip\r\n");
         File.WriteAllBytes(Path.Combine(projects, "Beta.unitypackage"), beta);
         File.WriteAllBytes(Path.Combine(projects, "Delta.zip"), delta);
         return root;
@@ -124,6 +124,24 @@ public class PluginWindowTests
             downloader.StartCoroutine(downloader.CheckUnloadedRemotePackage("http://127.0.0.1:1/Beta.unitypackage", host.PathOf("full"), null, (f, path, ui) => results["down"] = f));
             host.WaitUntil(() => results.Count == 4);
             Assert.Equal(new[] { 1f, 0.25f, 0f, 0f }, new[] { results["full"], results["part"], results["none"], results["down"] });
+        }
+        Directory.Delete(root, true);
+    }
+
+    [Fact]
+    public void AListTheServerDoesNotHaveGivesNoRemoteRow()
+    {
+        string root = Served();
+        using (StaticServer server = new StaticServer(root))
+        using (TestHost host = new TestHost(new Dictionary<string, string> { ["serverPort"] = server.Port.ToString(), ["isvrPrjConfigPath"] = "Static/Missing/Config.txt" }))
+        {
+            string local = Directory.CreateDirectory(host.PathOf("App/CourseEditor/CourseEditor_Data/StreamingAssets/ISVRProjects")).FullName;
+            File.WriteAllText(Path.Combine(local, "Gamma.zip"), "gamma");
+
+            host.Run("click Menu/PluginBtn");
+            host.WaitUntil(() => Commands.Resolve("PluginWindow/PrjScrollView/Content").transform.childCount > 0);
+            host.Run("wait 0.5");
+            Assert.Equal("LocalBtn Gamma", Rows());
         }
         Directory.Delete(root, true);
     }

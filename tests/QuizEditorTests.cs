@@ -94,4 +94,56 @@ public class QuizEditorTests
             Assert.Contains("QuizEditor/Body is hidden", shown);
         }
     }
+
+    private const string TwoPages = "<Root><Page id=\"0\" tip=\"T1\" correctAnswer=\"A\"><question>Q1</question><select label=\"A\">x</select></Page>" +
+                                    "<Page id=\"1\" tip=\"T2\" correctAnswer=\"A\"><question>Q2</question><select label=\"A\">y</select></Page></Root>";
+
+    [Fact]
+    public void MovingToAnotherPageAsksToSaveAndASaveThatFailsItsChecksKeepsTheEdits()
+    {
+        using (TestHost host = new TestHost())
+        {
+            string p = host.PathOf("P.qzx");
+            File.WriteAllText(p, TwoPages);
+            host.Run("click Menu/QuizBtn", "click " + Bar + "OpenPaperBtn", "choose " + p, "type " + C + "Question Q1 edited", "click " + Pager + "NextBtn");
+            Assert.Contains("是否保存当前试题", host.Run("show Msg"));
+            Assert.Contains("PageText \"2 / 2\"", host.Run("click Msg/Window/OkBtn", "show " + Pager));
+            XmlDocument doc = new XmlDocument();
+            doc.Load(p);
+            Assert.Equal("Q1 edited", doc.SelectSingleNode("Root/Page/question").InnerText);
+
+            host.Run("type " + C + "Option/Text ", "click " + Bar + "NewPaperBtn", "click Msg/Window/OkBtn");
+            Assert.Contains("试题录入有误，请检查后再保存", host.Run("show Msg"));
+            Assert.False(SimpleFileBrowser.FileBrowser.IsOpen);
+            string shown = host.Run("click Msg/Window/OkBtn", "click " + Bar + "BackBtn", "click Msg/Window/OkBtn", "click Msg/Window/OkBtn", "show QuizEditor/Body");
+            Assert.Contains("Question [field \"Q2\"]", shown);
+            Assert.DoesNotContain("is hidden", shown);
+        }
+    }
+
+    [Fact]
+    public void AFileThatDoesNotLoadLeavesThePaperOpenAndDeletingTheOnlyQuestionClearsThePage()
+    {
+        using (TestHost host = new TestHost())
+        {
+            string p = host.PathOf("P.qzx");
+            File.WriteAllText(p, TwoPages);
+            File.WriteAllText(host.PathOf("bad.qzx"), "<Root><Page>");
+            host.Run("click Menu/QuizBtn", "click " + Bar + "OpenPaperBtn", "choose " + p, "click " + Bar + "OpenPaperBtn", "choose " + host.PathOf("bad.qzx"),
+                "type " + C + "Question Q1 edited", "click " + Bar + "SaveBtn");
+            XmlDocument doc = new XmlDocument();
+            doc.Load(p);
+            Assert.Equal("Q1 edited", doc.SelectSingleNode("Root/Page/question").InnerText);
+
+            for (int i = 0; i < 2; i++)
+            {
+                host.Run("click " + Pager + "DeleteBtn", "click Msg/Window/OkBtn");
+            }
+            string shown = host.Run("show QuizEditor/Body");
+            Assert.Contains("PageText \"0 / 0\"", shown);
+            Assert.Contains("Question [field \"\"]", shown);
+            Assert.DoesNotContain("Option", shown.Replace("AddOptionBtn", ""));
+            Assert.Contains("DeleteBtn [button, disabled]", shown);
+        }
+    }
 }

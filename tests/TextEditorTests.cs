@@ -74,4 +74,18 @@ public class TextEditorTests
             Assert.Equal("<size=34><b>Plants</b></size>\n<size=28><b>Roots</b></size>\n<size=24>Leaves grow.</size>\n", File.ReadAllText(t));
         }
     }
+
+    [Fact]
+    public void AfterLinesAreRemovedALevelGoesToTheFirstParagraph()
+    {
+        using (TestHost host = new TestHost())
+        {
+            string t = host.PathOf("short.txt");
+            host.Run("click Menu/TextBtn", "click " + Bar + "NewTextBtn", "type TextEditor/Content L0\\nL1\\nL2", "toggle " + Bar + "InputModeToggle off",
+                "click TextEditor/Paras/Para[2]", "toggle " + Bar + "InputModeToggle on", "type TextEditor/Content L0",
+                "toggle " + Bar + "InputModeToggle off", "toggle TextEditor/Levels/TitleToggle on", "click " + Bar + "SaveBtn", "choose " + t);
+
+            Assert.Equal("<size=34><b>L0</b></size>\n", File.ReadAllText(t));
+        }
+    }
 }

@@ -117,4 +117,21 @@ public class UpdateManagerTests
         }
         Directory.Delete(root, true);
     }
+
+    [Fact]
+    public void ADownloadWhosePackageIsGoneFromTheServerCanBeClickedAgain()
+    {
+        string root = Served();
+        File.Delete(Path.Combine(root, "Static", "DownloadPage", "Softwares", "CourseEditor_1.1.0.zip"));
+        using (StaticServer server = new StaticServer(root))
+        using (TestHost host = new TestHost(On(server)))
+        {
+            host.WaitUntil(() => Commands.Resolve(Versions + "/VersionItem/Title/DownloadBtn")?.activeSelf == true);
+            Button download = Commands.Resolve(Versions + "/VersionItem/Title/DownloadBtn").GetComponent<Button>();
+            host.Run("click " + Versions + "/VersionItem/Title/DownloadBtn");
+            host.WaitUntil(() => download.interactable);
+            Assert.Equal("下载", download.transform.Find("Text").GetComponent<Text>().text);
+        }
+        Directory.Delete(root, true);
+    }
 }
