@@ -72,6 +72,12 @@ namespace ModuleCourse
                             // the archive.
                             node.Attributes["url"].Value = TransRelativePath(coursePath, _srcUrl,targetType,prefix);
                         }
+                        else if (IsBundleSrc(_srcUrl) && (targetType == PlatformType.Android || targetType == PlatformType.WebGL))
+                        {
+                            // A relative bundle url names its Windows copy; for Android and WebGL only that
+                            // platform's copy is packed, so the url names it instead.
+                            node.Attributes["url"].Value = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(_srcUrl)), targetType.ToString(), Path.GetFileName(_srcUrl));
+                        }
                         //文件添加到压缩包
                         AddZipFile(zip, tempFolderName, _srcUrl, targetType);
 
@@ -87,6 +93,10 @@ namespace ModuleCourse
                         if (_srcUrl.Contains(":"))
                         {
                             node.Attributes["url"].Value = TransRelativePath(coursePath, _srcUrl,targetType,prefix);
+                        }
+                        else if (IsBundleSrc(_srcUrl) && (targetType == PlatformType.Android || targetType == PlatformType.WebGL))
+                        {
+                            node.Attributes["url"].Value = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(_srcUrl)), targetType.ToString(), Path.GetFileName(_srcUrl));
                         }
                         //文件添加到压缩包
                         AddZipFile(zip, tempFolderName, _srcUrl, targetType);
@@ -205,6 +215,10 @@ namespace ModuleCourse
 						{
 							node.Attributes["url"].Value = TransRelativePath(coursePath, _srcUrl, targetType, prefix);
 						}
+						else if (IsBundleSrc(_srcUrl) && (targetType == PlatformType.Android || targetType == PlatformType.WebGL))
+						{
+							node.Attributes["url"].Value = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(_srcUrl)), targetType.ToString(), Path.GetFileName(_srcUrl));
+						}
 						//文件添加到压缩包
 						AddZipFile(zip, srcRootFolderPath, _srcUrl, targetType);
 
@@ -220,6 +234,10 @@ namespace ModuleCourse
 						if (_srcUrl.Contains(":"))
 						{
 							node.Attributes["url"].Value = TransRelativePath(coursePath, _srcUrl, targetType, prefix);
+						}
+						else if (IsBundleSrc(_srcUrl) && (targetType == PlatformType.Android || targetType == PlatformType.WebGL))
+						{
+							node.Attributes["url"].Value = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(_srcUrl)), targetType.ToString(), Path.GetFileName(_srcUrl));
 						}
 						//文件添加到压缩包
 						AddZipFile(zip, srcRootFolderPath, _srcUrl, targetType);
@@ -287,6 +305,10 @@ namespace ModuleCourse
                         {
                             node.Attributes["url"].Value = TransRelativePath(subjectPath, _srcUrl,targetType,prefix);
                         }
+                        else if (IsBundleSrc(_srcUrl) && (targetType == PlatformType.Android || targetType == PlatformType.WebGL))
+                        {
+                            node.Attributes["url"].Value = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(_srcUrl)), targetType.ToString(), Path.GetFileName(_srcUrl));
+                        }
                         //文件添加到压缩包
                         AddZipFile(zip, tempFolderName, _srcUrl, targetType);
 
@@ -336,6 +358,10 @@ namespace ModuleCourse
 						if (_srcUrl.Contains(":"))
 						{
 							node.Attributes["url"].Value = TransRelativePath(subjectPath, _srcUrl, targetType, prefix);
+						}
+						else if (IsBundleSrc(_srcUrl) && (targetType == PlatformType.Android || targetType == PlatformType.WebGL))
+						{
+							node.Attributes["url"].Value = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(_srcUrl)), targetType.ToString(), Path.GetFileName(_srcUrl));
 						}
 						//文件添加到压缩包
 						AddZipFile(zip, srcRootFolderPath, _srcUrl, targetType);
@@ -393,6 +419,10 @@ namespace ModuleCourse
                         {
                             node.Attributes["url"].Value = TransRelativePath(courseLinePath, _srcUrl,targetType,prefix);
                         }
+                        else if (IsBundleSrc(_srcUrl) && (targetType == PlatformType.Android || targetType == PlatformType.WebGL))
+                        {
+                            node.Attributes["url"].Value = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(_srcUrl)), targetType.ToString(), Path.GetFileName(_srcUrl));
+                        }
                         //文件添加到压缩包
                         AddZipFile(zip, tempFolderName, _srcUrl, targetType);
 
@@ -447,6 +477,10 @@ namespace ModuleCourse
                             if (_srcUrl.Contains(":"))
                             {
                                 node.Attributes["url"].Value = TransRelativePath(courseLinePath, _srcUrl,targetType,prefix);
+                            }
+                            else if (IsBundleSrc(_srcUrl) && (targetType == PlatformType.Android || targetType == PlatformType.WebGL))
+                            {
+                                node.Attributes["url"].Value = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(_srcUrl)), targetType.ToString(), Path.GetFileName(_srcUrl));
                             }
                             //文件添加到压缩包
                             AddZipFile(zip, srcRootFolderPath, _srcUrl, targetType);
@@ -839,6 +873,7 @@ namespace ModuleCourse
 				case ".tfw":
 				case ".sani":
 				case ".iani":
+				case ".interani":
 				case ".struct":
 				case ".gtf":
 				case ".cuss":
@@ -996,7 +1031,7 @@ namespace ModuleCourse
 			}
 			else
 			{
-				if (_fullUrl.EndsWith("[struct]") || _fullUrl.EndsWith("[iani]") || _fullUrl.EndsWith("[sani]") || _fullUrl.EndsWith("[tfw]") || _fullUrl.EndsWith("[cuss]") || _fullUrl.EndsWith("[cuso]") || _fullUrl.EndsWith("[gtf]") || _fullUrl.EndsWith("[kmap]"))
+				if (_fullUrl.EndsWith("[struct]") || _fullUrl.EndsWith("[iani]") || _fullUrl.EndsWith("[interani]") || _fullUrl.EndsWith("[sani]") || _fullUrl.EndsWith("[tfw]") || _fullUrl.EndsWith("[cuss]") || _fullUrl.EndsWith("[cuso]") || _fullUrl.EndsWith("[gtf]") || _fullUrl.EndsWith("[kmap]"))
 				{
 					return true;
 				}

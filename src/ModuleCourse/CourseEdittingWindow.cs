@@ -520,12 +520,12 @@ namespace ModuleCourse
             InputField nameIF = (rt.Find("Title/name")).GetComponent<InputField>();
             //“标题”面板中的章名文本框的内容输入监听
             nameIF.text = _chapter.name;
-            nameIF.onValueChanged.AddListener((str) => { _chapter.name = str; });
+            nameIF.onValueChanged.AddListener((str) => { _chapter.name = str; haveChanged = true; });
 
             InputField introIF = (rt.Find("Title/intro")).GetComponent<InputField>();
             //“标题”面板中的简介文本框的内容输入监听
             introIF.text = _chapter.intro;
-            introIF.onValueChanged.AddListener((str) => { _chapter.intro = str; });
+            introIF.onValueChanged.AddListener((str) => { _chapter.intro = str; haveChanged = true; });
 
             //章中加载当前章对应的整个文件夹内所有资源
             (rt.Find("Title/ImportBtn")).GetComponent<Button>().onClick.AddListener(delegate
@@ -622,6 +622,12 @@ namespace ModuleCourse
 
         private void CreateSubject(TFEditableChapter _parentChapter, RectTransform subjectPaRT)
         {
+            // A loaded row whose items were never expanded builds them first (its Icon click),
+            // so the rows keep the order of the list the new item is appended to.
+            if (subjectPaRT.childCount == 1)
+            {
+                subjectPaRT.Find("Title/Icon").GetComponent<Button>().onClick.Invoke();
+            }
             TFEditableSubject subject = new TFEditableSubject(
                 _parentChapter.subjects.Count.ToString(), "", "", _parentChapter);
             AddSubjectItemToChapter(subject, subjectPaRT);
@@ -633,10 +639,10 @@ namespace ModuleCourse
             rtT.Find("Title/id").GetComponent<Text>().text = _sub.id;
             InputField nameIF = (rtT.Find("Title/name")).GetComponent<InputField>();
             nameIF.text = _sub.name;
-            nameIF.onValueChanged.AddListener((str) => { _sub.name = str; });
+            nameIF.onValueChanged.AddListener((str) => { _sub.name = str; haveChanged = true; });
             InputField introIF = (rtT.Find("Title/intro")).GetComponent<InputField>();
             introIF.text = _sub.intro;
-            introIF.onValueChanged.AddListener((str) => { _sub.intro = str; });
+            introIF.onValueChanged.AddListener((str) => { _sub.intro = str; haveChanged = true; });
             //“主题”面板中的关闭按钮功能完善
             (rtT.Find("Title/CloseBtn")).GetComponent<Button>().onClick.AddListener(() => { RemoveSubject(_sub, rtT); });
             (rtT.Find("Title/Icon")).GetComponent<Button>().onClick.AddListener(() =>
@@ -712,6 +718,11 @@ namespace ModuleCourse
 
         private void AddSrcToSubject(string path, TFEditableSubject parentSub, RectTransform srcParentRT)
         {
+            // Builds the loaded items' rows first, as CreateSubject does.
+            if (srcParentRT.childCount == 1)
+            {
+                srcParentRT.Find("Title/Icon").GetComponent<Button>().onClick.Invoke();
+            }
             TFEditableSource src = new TFEditableSource("",
                 Path.GetFileNameWithoutExtension(path),
                 CourseEditingUtility.GetGeneralSrcUrlByFile(srcRootFolderPath, new FileInfo(path)),
@@ -729,11 +740,11 @@ namespace ModuleCourse
             idTxt.text = _src.id;
             InputField nameIF = srcRT.Find("Title/name").GetComponent<InputField>();
             nameIF.text = _src.name;
-            nameIF.onValueChanged.AddListener((str) => { _src.name = str; });
+            nameIF.onValueChanged.AddListener((str) => { _src.name = str; haveChanged = true; });
             Toggle scoreToggle = srcRT.Find("Title/Icon/Toggle").GetComponent<Toggle>();
             // Ticking the score toggle rebuilds the id from the url's file name. For a url ending
             // in "engine.ab" the id becomes "engine-Score"; unticking it gives "engine".
-            scoreToggle.onValueChanged.AddListener((b) => { _src.id = GetScoreSrcID(b, _src.url); idTxt.text = _src.id; });
+            scoreToggle.onValueChanged.AddListener((b) => { _src.id = GetScoreSrcID(b, _src.url); idTxt.text = _src.id; haveChanged = true; });
 
             InputField urlIF = srcRT.Find("Title/urlInputField").GetComponent<InputField>();
             urlIF.text = _src.url;
@@ -755,7 +766,7 @@ namespace ModuleCourse
             });
             InputField paraIF = srcRT.Find("Title/para").GetComponent<InputField>();
             paraIF.text = _src.para;
-            paraIF.onValueChanged.AddListener((str) => { _src.para = str; });
+            paraIF.onValueChanged.AddListener((str) => { _src.para = str; haveChanged = true; });
             Button srcCloseBtn = srcRT.Find("Title/CloseBtn").GetComponent<Button>();
             // Some sources can't be deleted. For those the close button is disabled and gets no
             // listener.
@@ -790,6 +801,7 @@ namespace ModuleCourse
             _src.url = CourseEditingUtility.GetGeneralSrcUrlByFile(srcRootFolderPath, new FileInfo(_path));
             var urlIF = srcRectTran.Find("Title/urlInputField").GetComponent<InputField>();
             urlIF.text = _src.url;
+            haveChanged = true;
         }
 
         private string GetScoreSrcID(bool b, string path)
@@ -928,29 +940,32 @@ namespace ModuleCourse
                     {
                         MsgWinManager.Instance.ShowMsg("该路径下已存在同名包，是否覆盖？", "确定", delegate
                         {
-                            // Library export runs on a worker thread. Unity API calls made inside
-                            // it, and reads of curCourseXDoc while the UI keeps changing it, must
-                            // stay in step with the main thread.
+                            // Library export runs on a worker thread. It packs a copy of
+                            // curCourseXDoc taken here, as the UI keeps changing the document, and
+                            // the folder is opened on the main thread once the thread has ended.
+                            XmlDocument exportXDoc = (XmlDocument)curCourseXDoc.Clone();
                             var excuteThread = new Thread(() =>
                             {
                                 File.Delete(cpkPath);
-                                CourseEditingUtility.ExportCourseFromLib(_coursePath, srcRootFolderPath, curCourseXDoc, platformSwitcher.curPlatformType,
+                                CourseEditingUtility.ExportCourseFromLib(_coursePath, srcRootFolderPath, exportXDoc, platformSwitcher.curPlatformType,
                                     platformSwitcher.prefix, platformSwitcher.iconPath);
-                                Application.OpenURL(Path.GetDirectoryName(cpkPath));
                             });
                             excuteThread.Start();
+                            StartCoroutine(OpenFolderAfter(excuteThread, cpkPath));
                         });
                     }
                     else
                     {
+                        XmlDocument exportXDoc = (XmlDocument)curCourseXDoc.Clone();
                         var excuteThread = new Thread(() =>
                         {
                             CourseEditingUtility.ExportCourseFromLib(_coursePath, srcRootFolderPath,
-                                                                        curCourseXDoc, platformSwitcher.curPlatformType,
+                                                                        exportXDoc, platformSwitcher.curPlatformType,
                                 platformSwitcher.prefix,
-                                    platformSwitcher.iconPath); Application.OpenURL(Path.GetDirectoryName(cpkPath));
+                                    platformSwitcher.iconPath);
                         });
                         excuteThread.Start();
+                        StartCoroutine(OpenFolderAfter(excuteThread, cpkPath));
                     }
                 }
                 else
@@ -997,6 +1012,19 @@ namespace ModuleCourse
         }
 
         /// <summary>
+        /// Opens the package's folder on the main thread, the only one the engine takes calls
+        /// from, once the library export thread has ended.
+        /// </summary>
+        private IEnumerator OpenFolderAfter(Thread _exportThread, string cpkPath)
+        {
+            while (_exportThread.IsAlive)
+            {
+                yield return null;
+            }
+            Application.OpenURL(Path.GetDirectoryName(cpkPath));
+        }
+
+        /// <summary>
         /// 按照列表结构，创建课程线；
         /// </summary>
         private void CreateCourseLine()
@@ -1015,11 +1043,11 @@ namespace ModuleCourse
 
             InputField nameIF = (rtT.Find("Title/name")).GetComponent<InputField>();
             nameIF.text = _courseLine.name;
-            nameIF.onValueChanged.AddListener((str) => { _courseLine.name = nameIF.text; });
+            nameIF.onValueChanged.AddListener((str) => { _courseLine.name = nameIF.text; haveChanged = true; });
 
             InputField introIF = (rtT.Find("Title/intro")).GetComponent<InputField>();
             introIF.text = _courseLine.intro;
-            introIF.onValueChanged.AddListener((_intro) => { _courseLine.intro = _intro; });
+            introIF.onValueChanged.AddListener((_intro) => { _courseLine.intro = _intro; haveChanged = true; });
 
             //“课程线”面板中的关闭按钮功能完善
             (rtT.Find("Title/CloseBtn")).GetComponent<Button>().onClick.AddListener(() => { RemoveCourseLine(_courseLine, rtT); });
@@ -1093,6 +1121,11 @@ namespace ModuleCourse
 
         private void AddSrc(string path, TFEditableCourseLine _parentCourseline, RectTransform srcParentRT)
         {
+            // Builds the loaded items' rows first, as CreateSubject does.
+            if (srcParentRT.childCount == 1)
+            {
+                srcParentRT.Find("Title/Icon").GetComponent<Button>().onClick.Invoke();
+            }
             TFEditableSource src = new TFEditableSource("",
                 Path.GetFileNameWithoutExtension(path),
                 CourseEditingUtility.GetGeneralSrcUrlByFile(srcRootFolderPath, new FileInfo(path)),
@@ -1109,7 +1142,7 @@ namespace ModuleCourse
             srcRT.Find("Title/id").GetComponent<Text>().text = _src.id;
             InputField nameIF = srcRT.Find("Title/name").GetComponent<InputField>();
             nameIF.text = _src.name;
-            nameIF.onValueChanged.AddListener((str) => { _src.name = str; });
+            nameIF.onValueChanged.AddListener((str) => { _src.name = str; haveChanged = true; });
 
             InputField urlIF = srcRT.Find("Title/urlInputField").GetComponent<InputField>();
             urlIF.text = _src.url;
@@ -1127,7 +1160,7 @@ namespace ModuleCourse
             });
             InputField paraIF = srcRT.Find("Title/para").GetComponent<InputField>();
             paraIF.text = _src.para;
-            paraIF.onValueChanged.AddListener((str) => { _src.para = str; });
+            paraIF.onValueChanged.AddListener((str) => { _src.para = str; haveChanged = true; });
             Button srcCloseBtn = srcRT.Find("Title/CloseBtn").GetComponent<Button>();
             //某些系统级别的资源不能删除！
             if (CourseEditingUtility.CanDelete(_src))
@@ -1174,14 +1207,18 @@ namespace ModuleCourse
             // created or opened again.
             curCourseXDoc = null;
             //删除章节目录里加载的所有显示内容
+            // Destroy takes effect at the end of the frame; each row also leaves the list at once, so
+            // that a file opened in this same frame counts only its own rows.
             for (int i = 0, len = chapterPaContent.childCount; i < len; i++)
             {
-                Destroy(chapterPaContent.GetChild(i).gameObject);
+                Destroy(chapterPaContent.GetChild(0).gameObject);
+                chapterPaContent.GetChild(0).SetParent(null);
             }
             //删除课程线目录里加载的所有显示内容
             for (int i = 0, len = courseLinePaContent.childCount; i < len; i++)
             {
-                Destroy(courseLinePaContent.GetChild(i).gameObject);
+                Destroy(courseLinePaContent.GetChild(0).gameObject);
+                courseLinePaContent.GetChild(0).SetParent(null);
             }
 
             //重置title下的三个inputField
@@ -1335,6 +1372,11 @@ namespace ModuleCourse
         /// <param name="_chapterPaContent">章在UI上的挂靠处</param>
         internal void WriteFolderSrcToChapter(string _fullUrl, TFEditableChapter _parentChapter, RectTransform _chapterPaContent)
         {
+            // Builds the loaded items' rows first, as CreateSubject does.
+            if (_chapterPaContent.childCount == 1)
+            {
+                _chapterPaContent.Find("Title/Icon").GetComponent<Button>().onClick.Invoke();
+            }
             DirectoryInfo d1 = new DirectoryInfo(_fullUrl);//原始区的主路径       
             DirectoryInfo[] subD1s = d1.GetDirectories();//章中所有主题的子文件夹
 
@@ -1376,6 +1418,11 @@ namespace ModuleCourse
         /// <param name="_subjectPaContent">主题在UI上的挂靠处ui</param>
         internal void WriteFolderSrcToSubject(string _fullUrl, TFEditableSubject _targetSub, RectTransform _subjectPaContent)
         {
+            // Builds the loaded items' rows first, as CreateSubject does.
+            if (_subjectPaContent.childCount == 1)
+            {
+                _subjectPaContent.Find("Title/Icon").GetComponent<Button>().onClick.Invoke();
+            }
             DirectoryInfo d1 = new DirectoryInfo(_fullUrl);//subJDire
             FileInfo[] files = d1.GetFiles();//主题的子文件夹里的每个文件
             // Only the chosen folder's own files and direct subfolders are read, with no deeper
@@ -1414,6 +1461,11 @@ namespace ModuleCourse
         /// <param name="_courseLinePaContent">课程线在UI上的挂靠处ui</param>
         internal void WriteFolderSrcToCourseLine(string _fullUrl, TFEditableCourseLine _targetCourseLine, RectTransform _courseLinePaContent)
         {
+            // Builds the loaded items' rows first, as CreateSubject does.
+            if (_courseLinePaContent.childCount == 1)
+            {
+                _courseLinePaContent.Find("Title/Icon").GetComponent<Button>().onClick.Invoke();
+            }
             DirectoryInfo d1 = new DirectoryInfo(_fullUrl);//subJDire
             FileInfo[] files = d1.GetFiles();//主题的子文件夹里的每个文件
             for (int k = 0, len3 = files.Length; k < len3; k++)

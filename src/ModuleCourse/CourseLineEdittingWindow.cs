@@ -161,8 +161,8 @@ namespace ModuleCourse
 
         public void NewCourseLine()
         {
-            // haveChanged is set by title or intro edits and by any rebuild of the up and down
-            // buttons, so adding or moving a source also counts as a change.
+            // haveChanged is set by edits and by any rebuild of the up and down buttons, so adding
+            // or moving a source also counts as a change; loading and saving clear it.
             if (haveChanged)
             {
                 MsgWinManager.Instance.ShowMsg("是否保存当前课程线文件", "保存",
@@ -380,7 +380,8 @@ namespace ModuleCourse
             {
                 AddSrcItemToCourseLine(_courseline.sources[i], sourcesPaContent);
             }
-
+            // Building the rows marks a change; a course line just created or opened has none.
+            haveChanged = false;
         }
 
         private void AddSrcToCourseLine(string path,TFEditableCourseLine parentCourseLine ,RectTransform srcParentRT)
@@ -402,11 +403,10 @@ namespace ModuleCourse
             child.Find("Title/id").GetComponent<Text>().text = _src.id;
             var inputField = child.Find("Title/name").GetComponent<InputField>();
             inputField.text = _src.name;
-            // Name and para edits change the model only and do not set haveChanged, so they alone
-            // do not bring up the save prompt.
             inputField.onValueChanged.AddListener((str) =>
             {
                 _src.name = str;
+                haveChanged = true;
             });
             child.Find("Title/url").GetComponent<Text>().text = _src.url;
 
@@ -431,6 +431,7 @@ namespace ModuleCourse
             f.onValueChanged.AddListener((str) =>
             {
                 _src.para = str;
+                haveChanged = true;
             });
 
 
@@ -469,8 +470,8 @@ namespace ModuleCourse
                 UpdateUpDownBtnsListInterable(_srcPaContent, 0);
             });
 
-            // Rebuilding the buttons also sets haveChanged, so every load that adds items marks
-            // the course line as changed.
+            // Rebuilding the buttons also sets haveChanged; a load clears it once its rows are
+            // built.
             UpdateUpDownBtnsListInterable(_srcPaContent);
         }
 
@@ -478,6 +479,7 @@ namespace ModuleCourse
         {
             _src.url = CourseEditingUtility.GetGeneralSrcUrlByFile(srcRootFolderPath, new FileInfo(_path));
             srcRectTran.Find("Title/url").GetComponent<Text>().text = _src.url;
+            haveChanged = true;
         }
 
         private void RemoveSrcFromCourseLine(TFEditableSource _src , RectTransform _srcRT)
@@ -489,6 +491,7 @@ namespace ModuleCourse
             // Removes from parentCourseLine.sources, the list that UpdateCourseLinesXDoc writes
             // out.
             _src.parentCourseLine.sources.Remove(_src);
+            haveChanged = true;
 
             myCourseUpdateLayout.Refresh();
         }
@@ -546,6 +549,7 @@ namespace ModuleCourse
 
         private void UpdateCourseLinesXDoc()
         {
+            haveChanged = false;
             // RemoveAll clears attributes as well as children, so name and intro are written again
             // below; the root is rebuilt in model order.
             root.RemoveAll();
@@ -578,11 +582,13 @@ namespace ModuleCourse
                             {
                                 File.Delete(cpkPath);
                                 // Library exports run on a worker thread so the UI keeps
-                                // responding; the thread gets the live XmlDocument, so edits made
-                                // during the export can race with it.
+                                // responding; the thread gets a copy of the XmlDocument taken
+                                // here, so saves, edits and quitting during the export don't
+                                // reach it.
+                                XmlDocument exportXDoc = (XmlDocument)curCourseLineXDoc.Clone();
                                 Thread t = new Thread(() =>
                                 {
-                                    CourseEditingUtility.ExportCourseLineFromLib(_coursePath, srcRootFolderPath, curCourseLineXDoc, platformSwitcher.curPlatformType, platformSwitcher.prefix);
+                                    CourseEditingUtility.ExportCourseLineFromLib(_coursePath, srcRootFolderPath, exportXDoc, platformSwitcher.curPlatformType, platformSwitcher.prefix);
                                 });
 
                                 t.Start();
@@ -591,9 +597,10 @@ namespace ModuleCourse
                         }
                         else
                         {
+                            XmlDocument exportXDoc = (XmlDocument)curCourseLineXDoc.Clone();
                             Thread t = new Thread(() =>
                             {
-                                CourseEditingUtility.ExportCourseLineFromLib(_coursePath, srcRootFolderPath, curCourseLineXDoc, platformSwitcher.curPlatformType, platformSwitcher.prefix);
+                                CourseEditingUtility.ExportCourseLineFromLib(_coursePath, srcRootFolderPath, exportXDoc, platformSwitcher.curPlatformType, platformSwitcher.prefix);
                             });
 
                             t.Start();
@@ -651,9 +658,12 @@ namespace ModuleCourse
         {
             curCourseLineXDoc = null;
             //清除当前课程线资源
+            // Destroy takes effect at the end of the frame; each row also leaves the list at once, so
+            // that a file opened in this same frame counts only its own rows.
             for (int i = 0, length = sourcesPaContent.childCount; i < length; i++)
             {
-                Destroy(sourcesPaContent.GetChild(i).gameObject);
+                Destroy(sourcesPaContent.GetChild(0).gameObject);
+                sourcesPaContent.GetChild(0).SetParent(null);
             }
             //清除当前课程线标题与简介
             transform.Find("CourseEditWin/Title/name").GetComponent<InputField>().text = "";

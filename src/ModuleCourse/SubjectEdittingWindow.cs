@@ -305,6 +305,8 @@ namespace ModuleCourse
             {
                 AddSrcItemToSubject(_subject.sources[i], sourcesPaContent);
             }
+            // Building the rows marks a change; a lesson just created or opened has none.
+            haveChanged = false;
         }
 
 
@@ -328,6 +330,7 @@ namespace ModuleCourse
             nameIF.onValueChanged.AddListener((str) =>
             {
                 _src.name = str;
+                haveChanged = true;
             });
             Text urlText = srcRT.Find("Title/url").GetComponent<Text>();
             urlText.text = _src.url;
@@ -347,6 +350,7 @@ namespace ModuleCourse
             paraIf.onValueChanged.AddListener((str) =>
             {
                 _src.para = str;
+                haveChanged = true;
             });
 
             Button closeBtn = srcRT.Find("Title/CloseBtn").GetComponent<Button>();
@@ -390,6 +394,7 @@ namespace ModuleCourse
         {
             _src.url = CourseEditingUtility.GetGeneralSrcUrlByFile(srcRootFolderPath, new FileInfo(_path));
             srcRectTran.Find("Title/url").GetComponent<Text>().text = _src.url;
+            haveChanged = true;
         }
 
         void RemoveSrcFromSubject(TFEditableSource _src, RectTransform _srcRT)
@@ -398,6 +403,7 @@ namespace ModuleCourse
             // of the next saved XML.
             Destroy(_srcRT.gameObject);
             _src.parentSubject.sources.Remove(_src);
+            haveChanged = true;
 
             myCourseUpdateLayout.Refresh(true);
         }
@@ -447,6 +453,7 @@ namespace ModuleCourse
 
         void UpdateSubjectsXDoc()
         {
+            haveChanged = false;
             // RemoveAll clears the attributes as well as the child nodes, so name and intro have
             // to be written back after the sources are appended.
             root.RemoveAll();
@@ -481,21 +488,23 @@ namespace ModuleCourse
                                 // Choosing not to overwrite leaves both the file and the export
                                 // untouched.
                                 File.Delete(cpkPath);
-                                // The library export runs on a separate thread and is given the
-                                // live curSubjectXDoc. Editing or closing the lesson while it runs
-                                // touches the same document.
+                                // The library export runs on a separate thread and is given a
+                                // copy of curSubjectXDoc taken here, so editing or closing the
+                                // lesson while it runs doesn't touch what it packs.
+                                XmlDocument exportXDoc = (XmlDocument)curSubjectXDoc.Clone();
                                 Thread exportThread = new Thread(() =>
                                 {
-                                    CourseEditingUtility.ExportSubjectFromLib(_coursePath, srcRootFolderPath, curSubjectXDoc, platformSwitcher.curPlatformType, platformSwitcher.prefix);
+                                    CourseEditingUtility.ExportSubjectFromLib(_coursePath, srcRootFolderPath, exportXDoc, platformSwitcher.curPlatformType, platformSwitcher.prefix);
                                 });
                                 exportThread.Start();
                             });
                         }
                         else
                         {
+                            XmlDocument exportXDoc = (XmlDocument)curSubjectXDoc.Clone();
                             Thread exportThread = new Thread(() =>
                             {
-                                CourseEditingUtility.ExportSubjectFromLib(_coursePath, srcRootFolderPath, curSubjectXDoc, platformSwitcher.curPlatformType, platformSwitcher.prefix);
+                                CourseEditingUtility.ExportSubjectFromLib(_coursePath, srcRootFolderPath, exportXDoc, platformSwitcher.curPlatformType, platformSwitcher.prefix);
                             });
 
                             exportThread.Start();
@@ -544,11 +553,12 @@ namespace ModuleCourse
         void CloseSubject()
         {
             curSubjectXDoc = null;
-            // iMax is read once because Destroy only takes effect at the end of the frame, so
-            // childCount does not shrink while the loop runs.
+            // Destroy takes effect at the end of the frame; each row also leaves the list at once, so
+            // that a file opened in this same frame counts only its own rows.
             for (int i = 0, iMax = sourcesPaContent.childCount; i < iMax; i++)
             {
-                Destroy(sourcesPaContent.GetChild(i).gameObject);
+                Destroy(sourcesPaContent.GetChild(0).gameObject);
+                sourcesPaContent.GetChild(0).SetParent(null);
             }
             transform.Find("CourseEditWin/Title/name").GetComponent<InputField>().text = "";
             InputField introIF = transform.Find("CourseEditWin/Title/intro").GetComponent<InputField>();
@@ -688,7 +698,7 @@ namespace ModuleCourse
                 }
             }
             // Every add, move and initial layout of a row goes through here, so all of these mark
-            // the lesson as changed, including rows built while a file is being loaded.
+            // the lesson as changed; a load clears the mark once its rows are built.
             haveChanged = true;
         }
 

@@ -36,13 +36,14 @@ namespace ModuleCourse
         // 返回当前对象的XML节点
         public XmlElement GetXmlNode(bool needUrl = true)
         {
-            // Uses the course's document even when xDoc was passed, so calling this on a line
-            // without parentCourse throws; needUrl is not read.
-            XmlElement xmlE = parentCourse.xDoc.CreateElement("courseLine");
+            // Uses the course's document, or the line's own one when it has no course, as its
+            // sources do.
+            XmlElement xmlE = (parentCourse != null ? parentCourse.xDoc : xDoc).CreateElement("courseLine");
             xmlE.SetAttribute("id", id);
             xmlE.SetAttribute("name", name);
             xmlE.SetAttribute("intro", intro);
-            xmlE.SetAttribute("url", url);
+            if (needUrl)
+                xmlE.SetAttribute("url", url);
             
             int sourceCount = this.sources.Count;
             // Children keep the order in which sources were added.
