@@ -106,6 +106,10 @@ public class CourseEditorTests
             string[] common = { "Bio.course", "BioSrcs/Imp/Tree[struct]/tree.json", "BioSrcs/Imp/b.jpg" };
             Assert.Equal(common.Append("BioSrcs/Imp/Tree[struct]/Android/tree.struct").OrderBy(n => n, System.StringComparer.Ordinal),
                 TestHost.Entries(host.PathOf("Bio.cpkAn")));
+            using (ZipArchive zip = ZipFile.OpenRead(host.PathOf("Bio.cpkAn")))
+            {
+                Assert.Contains("url=\"BioSrcs/Imp/Tree[struct]/Android/tree.struct\"", new StreamReader(zip.GetEntry("Bio.course").Open()).ReadToEnd());
+            }
             Assert.Equal(common.Concat(new[] { "Android", "WebGL", "Windows" }.Select(p => "BioSrcs/Imp/Tree[struct]/" + p + "/tree.struct"))
                 .OrderBy(n => n, System.StringComparer.Ordinal), TestHost.Entries(host.PathOf("Bio.cpk")));
         }
@@ -219,9 +223,35 @@ public class CourseEditorTests
             Assert.Equal("Biology", Saved(host).DocumentElement.GetAttribute("name"));
             Assert.Single(Attrs(Saved(host), "course/content/chapter", "name"));
 
-            // Opened and not edited: the plain prompt.
+            // Opened and not edited: the plain prompt; a chapter renamed: the save prompt.
             Assert.Contains("是否退出课程编辑", host.Run("click Menu/CourseBtn", "click CourseEditor/Toolbar/OpenBtn",
                 "choose " + host.PathOf("Bio.course"), "click CourseEditor/Toolbar/BackBtn", "show Msg"));
+            Assert.Contains("是否保存并退出当前课程的编辑", host.Run("click Msg/Window/OkBtn", "click Menu/CourseBtn",
+                "click CourseEditor/Toolbar/OpenBtn", "choose " + host.PathOf("Bio.course"),
+                "type " + C + "/Chapter/Title/name c1", "click CourseEditor/Toolbar/BackBtn", "show Msg"));
+        }
+    }
+
+    [Fact]
+    public void AddingIntoALoadedChapterSubjectOrCourseLineNotYetExpandedShowsItsLoadedRowsFirst()
+    {
+        using (TestHost host = new TestHost())
+        {
+            Write(host.PathOf("Geo.course"), "<course name=\"Geo\"><intro /><tags /><content><chapter id=\"0\" name=\"c1\" intro=\"\">" +
+                "<subject id=\"0\" name=\"s1\" intro=\"\"><src id=\"\" name=\"m\" url=\"GeoSrcs/m.png\" para=\"\" /></subject></chapter></content>" +
+                "<courseLines><courseLine id=\"\" name=\"l1\" intro=\"\" url=\"\"><src id=\"\" name=\"m\" url=\"GeoSrcs/m.png\" para=\"\" />" +
+                "</courseLine></courseLines></course>");
+            Write(host.PathOf("GeoSrcs/b.png"));
+            host.Run("click Menu/CourseBtn", "click CourseEditor/Toolbar/OpenBtn", "choose " + host.PathOf("Geo.course"),
+                "click " + C + "/Chapter/Title/AddSub", "type " + C + "/Chapter/Subject[1]/Title/name s2",
+                "click " + C + "/Chapter/Subject/Title/AddSrc", "choose " + host.PathOf("GeoSrcs/b.png"),
+                "click " + W + "/CourseLinesTab", "click " + L + "/CourseLine/Title/AddSrc", "choose " + host.PathOf("GeoSrcs/b.png"),
+                "click CourseEditor/Toolbar/SaveBtn");
+
+            Assert.Equal(new[] { "s1", "s2" }, Attrs(Saved(host, "Geo.course"), "course/content/chapter/subject", "name"));
+            string shown = host.Run("show " + C, "show " + L);
+            Assert.Equal(new[] { "m", "b", "m", "b" }, shown.Split('\n').Where(l => l.Contains("urlInputField"))
+                .Select(l => l.Contains("GeoSrcs/m.png") ? "m" : "b"));
         }
     }
 

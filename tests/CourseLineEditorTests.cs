@@ -84,4 +84,21 @@ public class CourseLineEditorTests
             Assert.Equal("Tree[struct]", ((XmlElement)doc.SelectSingleNode("courseLine/src")).GetAttribute("name"));
         }
     }
+
+    [Fact]
+    public void AnInteraniBundleFolderIsImportedAndPackedAsABundle()
+    {
+        using (TestHost host = new TestHost())
+        {
+            Directory.CreateDirectory(host.PathOf("LineSrcs/Imp/Anim[interani]/Windows"));
+            File.WriteAllText(host.PathOf("LineSrcs/Imp/Anim[interani]/Windows/anim.interani"), "w");
+            File.WriteAllText(host.PathOf("LineSrcs/Imp/Anim[interani]/anim.json"), "j");
+            host.Run("click Menu/CourseLineBtn", "click " + T + "NewBtn", "choose " + host.PathOf("Line.courseline"),
+                "click " + T + "ImportFromFolderBtn", "choose " + host.PathOf("LineSrcs/Imp"), "wait 0.05",
+                "click " + T + "ExportBtn", "toggle PlatformSwitcher/Platforms/PC on", "click PlatformSwitcher/EnterBtn");
+
+            Assert.Equal(new[] { "Line.courseline", "LineSrcs/Imp/Anim[interani]/Windows/anim.interani", "LineSrcs/Imp/Anim[interani]/anim.json" },
+                TestHost.Entries(host.PathOf("Line.clpkWin")));
+        }
+    }
 }
