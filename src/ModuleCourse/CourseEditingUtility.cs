@@ -18,8 +18,10 @@ namespace ModuleCourse
 		/// <summary>
 		/// Archive keys already added during the current export, lowercased. Each Export method
 		/// creates it before adding files and sets it to null at the end, so the four-argument
-		/// AddZipFile only works while an export is running.
+		/// AddZipFile only works while an export is running. Each thread has its own, as library
+		/// exports run on worker threads beside the main thread's.
 		/// </summary>
+		[ThreadStatic]
 		private static List<string> pathInArchiveKeyList;
 		//防止打包中有重复资源名导致错误
 
