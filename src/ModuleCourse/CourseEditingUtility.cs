@@ -18,8 +18,10 @@ namespace ModuleCourse
 		/// <summary>
 		/// Archive keys already added during the current export, lowercased. Each Export method
 		/// creates it before adding files and sets it to null at the end, so the four-argument
-		/// AddZipFile only works while an export is running.
+		/// AddZipFile only works while an export is running. Each thread has its own, as library
+		/// exports run on worker threads beside the main thread's.
 		/// </summary>
+		[ThreadStatic]
 		private static List<string> pathInArchiveKeyList;
 		//防止打包中有重复资源名导致错误
 
@@ -72,6 +74,12 @@ namespace ModuleCourse
                             // the archive.
                             node.Attributes["url"].Value = TransRelativePath(coursePath, _srcUrl,targetType,prefix);
                         }
+                        else if (IsBundleSrc(_srcUrl) && (targetType == PlatformType.Android || targetType == PlatformType.WebGL))
+                        {
+                            // A relative bundle url names its Windows copy; for Android and WebGL only that
+                            // platform's copy is packed, so the url names it instead.
+                            node.Attributes["url"].Value = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(_srcUrl)), targetType.ToString(), Path.GetFileName(_srcUrl));
+                        }
                         //文件添加到压缩包
                         AddZipFile(zip, tempFolderName, _srcUrl, targetType);
 
@@ -87,6 +95,10 @@ namespace ModuleCourse
                         if (_srcUrl.Contains(":"))
                         {
                             node.Attributes["url"].Value = TransRelativePath(coursePath, _srcUrl,targetType,prefix);
+                        }
+                        else if (IsBundleSrc(_srcUrl) && (targetType == PlatformType.Android || targetType == PlatformType.WebGL))
+                        {
+                            node.Attributes["url"].Value = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(_srcUrl)), targetType.ToString(), Path.GetFileName(_srcUrl));
                         }
                         //文件添加到压缩包
                         AddZipFile(zip, tempFolderName, _srcUrl, targetType);
@@ -205,6 +217,10 @@ namespace ModuleCourse
 						{
 							node.Attributes["url"].Value = TransRelativePath(coursePath, _srcUrl, targetType, prefix);
 						}
+						else if (IsBundleSrc(_srcUrl) && (targetType == PlatformType.Android || targetType == PlatformType.WebGL))
+						{
+							node.Attributes["url"].Value = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(_srcUrl)), targetType.ToString(), Path.GetFileName(_srcUrl));
+						}
 						//文件添加到压缩包
 						AddZipFile(zip, srcRootFolderPath, _srcUrl, targetType);
 
@@ -220,6 +236,10 @@ namespace ModuleCourse
 						if (_srcUrl.Contains(":"))
 						{
 							node.Attributes["url"].Value = TransRelativePath(coursePath, _srcUrl, targetType, prefix);
+						}
+						else if (IsBundleSrc(_srcUrl) && (targetType == PlatformType.Android || targetType == PlatformType.WebGL))
+						{
+							node.Attributes["url"].Value = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(_srcUrl)), targetType.ToString(), Path.GetFileName(_srcUrl));
 						}
 						//文件添加到压缩包
 						AddZipFile(zip, srcRootFolderPath, _srcUrl, targetType);
@@ -287,6 +307,10 @@ namespace ModuleCourse
                         {
                             node.Attributes["url"].Value = TransRelativePath(subjectPath, _srcUrl,targetType,prefix);
                         }
+                        else if (IsBundleSrc(_srcUrl) && (targetType == PlatformType.Android || targetType == PlatformType.WebGL))
+                        {
+                            node.Attributes["url"].Value = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(_srcUrl)), targetType.ToString(), Path.GetFileName(_srcUrl));
+                        }
                         //文件添加到压缩包
                         AddZipFile(zip, tempFolderName, _srcUrl, targetType);
 
@@ -336,6 +360,10 @@ namespace ModuleCourse
 						if (_srcUrl.Contains(":"))
 						{
 							node.Attributes["url"].Value = TransRelativePath(subjectPath, _srcUrl, targetType, prefix);
+						}
+						else if (IsBundleSrc(_srcUrl) && (targetType == PlatformType.Android || targetType == PlatformType.WebGL))
+						{
+							node.Attributes["url"].Value = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(_srcUrl)), targetType.ToString(), Path.GetFileName(_srcUrl));
 						}
 						//文件添加到压缩包
 						AddZipFile(zip, srcRootFolderPath, _srcUrl, targetType);
@@ -393,6 +421,10 @@ namespace ModuleCourse
                         {
                             node.Attributes["url"].Value = TransRelativePath(courseLinePath, _srcUrl,targetType,prefix);
                         }
+                        else if (IsBundleSrc(_srcUrl) && (targetType == PlatformType.Android || targetType == PlatformType.WebGL))
+                        {
+                            node.Attributes["url"].Value = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(_srcUrl)), targetType.ToString(), Path.GetFileName(_srcUrl));
+                        }
                         //文件添加到压缩包
                         AddZipFile(zip, tempFolderName, _srcUrl, targetType);
 
@@ -447,6 +479,10 @@ namespace ModuleCourse
                             if (_srcUrl.Contains(":"))
                             {
                                 node.Attributes["url"].Value = TransRelativePath(courseLinePath, _srcUrl,targetType,prefix);
+                            }
+                            else if (IsBundleSrc(_srcUrl) && (targetType == PlatformType.Android || targetType == PlatformType.WebGL))
+                            {
+                                node.Attributes["url"].Value = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(_srcUrl)), targetType.ToString(), Path.GetFileName(_srcUrl));
                             }
                             //文件添加到压缩包
                             AddZipFile(zip, srcRootFolderPath, _srcUrl, targetType);
@@ -839,6 +875,7 @@ namespace ModuleCourse
 				case ".tfw":
 				case ".sani":
 				case ".iani":
+				case ".interani":
 				case ".struct":
 				case ".gtf":
 				case ".cuss":
@@ -996,7 +1033,7 @@ namespace ModuleCourse
 			}
 			else
 			{
-				if (_fullUrl.EndsWith("[struct]") || _fullUrl.EndsWith("[iani]") || _fullUrl.EndsWith("[sani]") || _fullUrl.EndsWith("[tfw]") || _fullUrl.EndsWith("[cuss]") || _fullUrl.EndsWith("[cuso]") || _fullUrl.EndsWith("[gtf]") || _fullUrl.EndsWith("[kmap]"))
+				if (_fullUrl.EndsWith("[struct]") || _fullUrl.EndsWith("[iani]") || _fullUrl.EndsWith("[interani]") || _fullUrl.EndsWith("[sani]") || _fullUrl.EndsWith("[tfw]") || _fullUrl.EndsWith("[cuss]") || _fullUrl.EndsWith("[cuso]") || _fullUrl.EndsWith("[gtf]") || _fullUrl.EndsWith("[kmap]"))
 				{
 					return true;
 				}
