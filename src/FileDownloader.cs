@@ -16,7 +16,7 @@ public class FileDownloader : MonoBehaviour
 
 
     // 分片心跳
-    private double loadedBytes = 1000000000;//当前分片加载完成的字节
+    private double chunkByteLimit = 1000000000;//当前分片下载的字节上限
     /// <summary>
     /// Set while a download loop is running and cleared when it ends; callers read it to manage the
     /// coroutine.
@@ -37,8 +37,6 @@ public class FileDownloader : MonoBehaviour
         //检查远程是否更新
         UnityWebRequest headRequest = UnityWebRequest.Head(loadPath);
         yield return headRequest.SendWebRequest();
-        RectTransform _ui = ui;
-        string _savePath = savePath;
 
         // On failure the callback still runs, with progress 0.
         if (!string.IsNullOrEmpty(headRequest.error))
@@ -48,7 +46,7 @@ public class FileDownloader : MonoBehaviour
             //加载完成回调 到SaveData
             if (checkedAction != null)
             {
-                checkedAction(0, _savePath, _ui);
+                checkedAction(0, savePath, ui);
             }
             yield break;
         }
@@ -74,14 +72,14 @@ public class FileDownloader : MonoBehaviour
             double progress = (double)fileLength / totalLength;
             if (checkedAction != null)
             {
-                checkedAction((float)progress, _savePath, _ui);
+                checkedAction((float)progress, savePath, ui);
             }
         }
         else
         {
             if (checkedAction != null)
             {
-                checkedAction(1, _savePath, _ui);
+                checkedAction(1, savePath, ui);
             }
         }
     }
@@ -141,7 +139,7 @@ public class FileDownloader : MonoBehaviour
                 sliderProgress.SetValueWithoutNotify((float)progress);
                 
                 percentText.text = Mathf.RoundToInt((float)(progress * 100)).ToString() + "%";
-                if (Request.downloadedBytes >= (ulong)loadedBytes)
+                if (Request.downloadedBytes >= (ulong)chunkByteLimit)
                 {
                     StopCoroutine("BreakpointResume");
                     Request.Abort();
@@ -229,7 +227,7 @@ public class FileDownloader : MonoBehaviour
                 double progress = (double)(Request.downloadedBytes + fileLength) / totalLength;
                 _progress?.Invoke((float)progress);
                
-                if (Request.downloadedBytes >= (ulong)loadedBytes)
+                if (Request.downloadedBytes >= (ulong)chunkByteLimit)
                 {
                     StopCoroutine("BreakpointResume");
                     Request.Abort();
