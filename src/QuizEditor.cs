@@ -268,7 +268,7 @@ public class QuizEditor : MonoBehaviour
             pageEle.SetAttribute("tip", analyseIF.text);
 
             //question
-            (pageEle.SelectSingleNode("question") as XmlElement).InnerText = titleIF.text;
+            pageEle.SelectSingleNode("question").InnerText = titleIF.text;
 
             //选择项
             XmlNodeList nodeList = pageEle.SelectNodes("select");
@@ -572,10 +572,10 @@ public class QuizEditor : MonoBehaviour
         XmlNodeList optionNodes = pageEle.SelectNodes("select");
         for (int i = 0, length = optionNodes.Count; i < length; i++)
         {
-            Component c = LoadOption();
-            c.GetComponentInChildren<InputField>().SetTextWithoutNotify(optionNodes[i].InnerText);
+            RectTransform optionRow = LoadOption();
+            optionRow.GetComponentInChildren<InputField>().SetTextWithoutNotify(optionNodes[i].InnerText);
             // Option i is ticked if its label occurs anywhere in the stored answer string.
-            c.GetComponentInChildren<Toggle>().SetIsOnWithoutNotify(correctOptionstr.Contains(((Option) i).ToString()));
+            optionRow.GetComponentInChildren<Toggle>().SetIsOnWithoutNotify(correctOptionstr.Contains(((Option) i).ToString()));
         }
 
         UpdateBtnStatus();
@@ -621,19 +621,17 @@ public class QuizEditor : MonoBehaviour
 
         InputField[] ips = optionsParent.GetComponentsInChildren<InputField>();
 
-        // Despite its name, this stays true only while every field is non-empty; false means an
-        // empty field was found.
-        bool haveEmptyOption = true;
+        bool allOptionsFilled = true;
         for (int i = 0, length = ips.Length; i < length; i++)
         {
-            haveEmptyOption = haveEmptyOption && ips[i].text != "";
-            if (!haveEmptyOption)
+            allOptionsFilled = allOptionsFilled && ips[i].text != "";
+            if (!allOptionsFilled)
             {
                 break;
             }
         }
 
-        if (!haveEmptyOption)
+        if (!allOptionsFilled)
         {
             TipsWinManager.Instance.ShowTips("有选项的描述为空");
             return false;
