@@ -129,7 +129,7 @@ public class PluginWindow : MonoBehaviour
                     string fileName = Path.GetFileName(_path);
                     // Any entry containing ".unitypackage" gets the package sprite, and every
                     // other entry is treated as a zip.
-                    bool isVersionedPackage = _path.Contains(".unitypackage"); //true:.unitypackage  false:.zip
+                    bool isUnityPackage = _path.Contains(".unitypackage"); //true:.unitypackage  false:.zip
 
                     //检查输出地址是否正确
                     _path = uri.Replace("Config.txt", fileName);
@@ -141,12 +141,12 @@ public class PluginWindow : MonoBehaviour
                     if (!remotePrjsNamesList.Contains(fileName)) remotePrjsNamesList.Add(fileName);
 
                     Button localBtn = rt.Find("LocalBtn").GetComponent<Button>();
-                    localBtn.GetComponent<Image>().sprite = (isVersionedPackage == false) ? zipSprite : upkSprite;
+                    localBtn.GetComponent<Image>().sprite = (isUnityPackage == false) ? zipSprite : upkSprite;
                     localBtn.transform.Find("Text").GetComponent<Text>().text = Path.GetFileNameWithoutExtension(fileName);
                     localBtn.gameObject.SetActive(false);
 
                     Button remoteBtn = rt.Find("RemoteBtn").GetComponent<Button>();
-                    remoteBtn.GetComponent<Image>().sprite = (isVersionedPackage == false) ? zipSprite : upkSprite;
+                    remoteBtn.GetComponent<Image>().sprite = (isUnityPackage == false) ? zipSprite : upkSprite;
                     remoteBtn.transform.Find("Text").GetComponent<Text>().text = Path.GetFileNameWithoutExtension(fileName);
 
                     FileDownloader fileDownloader = remoteBtn.GetComponent<FileDownloader>();
@@ -270,8 +270,7 @@ public class PluginWindow : MonoBehaviour
     {
         string[] strArray = _path.Split('/');
         if (strArray.Length == 0) return "";
-        string result = strArray[strArray.Length - 1];
-        return result;
+        return strArray[strArray.Length - 1];
     }
 
     /// <summary>

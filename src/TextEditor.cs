@@ -300,12 +300,12 @@ public class TextEditor : MonoBehaviour
         for (int i = 0, length = paraList.Count; i < length; i++)//加载当前的
         {
             // Copied so each listener captures its own index rather than the shared loop variable.
-            int iTemp = i;
+            int paraIndex = i;
             GameObject go = Instantiate(paraRectTranPrefab, paraRectTransParent).gameObject;
             go.SetActive(true);
             go.GetComponent<Button>().onClick.AddListener(() =>
             {
-                curParaNum = iTemp;
+                curParaNum = paraIndex;
                 UpdateBtnStatus();
                 
             });
@@ -313,9 +313,9 @@ public class TextEditor : MonoBehaviour
             {
                 // Guards against a stale listener writing after the paragraph list has been
                 // shortened.
-                if (iTemp < paraList.Count)
+                if (paraIndex < paraList.Count)
                 {
-                    paraList[iTemp] = s;
+                    paraList[paraIndex] = s;
                 }
 
 

@@ -162,12 +162,12 @@ public class UpdateManager : MonoBehaviour
             else
             {
                 Debug.Log("uwr.downloadHandler.text:" + uwr.downloadHandler.text);
-                XmlDocument xml1 = new XmlDocument();
-                xml1.XmlResolver = null;
-                xml1.LoadXml(uwr.downloadHandler.text);
+                XmlDocument versionConfigDoc = new XmlDocument();
+                versionConfigDoc.XmlResolver = null;
+                versionConfigDoc.LoadXml(uwr.downloadHandler.text);
                 if (!string.IsNullOrEmpty(softwareKey))
                 {
-                    XmlNodeList _versionXmlNodeList = xml1.SelectNodes("Root/Version[@type='" + softwareKey + "']");
+                    XmlNodeList _versionXmlNodeList = versionConfigDoc.SelectNodes("Root/Version[@type='" + softwareKey + "']");
                     bool foundNewVersion = false;
 
                     if (versionItemsParent.childCount == 0)
