@@ -51,11 +51,11 @@ namespace ModuleCourse
 
             // The archive name swaps ".course" for a platform extension, e.g. "D:\a\Bio.course"
             // with Windows becomes "D:\a\Bio.cpkWin".
-            string firelPath = GetCPKName(coursePath, targetType);
+            string packagePath = GetCPKName(coursePath, targetType);
 			// Folder that holds the course's resources and the saved XML, e.g. "D:\a\Bio.course"
 			// gives "D:\a\BioSrcs". Replace acts on every occurrence of ".course" in the path.
-			string tempFolderName = coursePath.Replace(".course", "Srcs");
-            using (ZipFile zip = new ZipFile(firelPath,Encoding.Default))
+			string srcFolderPath = coursePath.Replace(".course", "Srcs");
+            using (ZipFile zip = new ZipFile(packagePath,Encoding.Default))
             {
 				pathInArchiveKeyList = new List<string>();
 				foreach (XmlNode node in xmlDoc.SelectNodes("course/content/chapter/subject/src"))
@@ -81,7 +81,7 @@ namespace ModuleCourse
                             node.Attributes["url"].Value = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(_srcUrl)), targetType.ToString(), Path.GetFileName(_srcUrl));
                         }
                         //文件添加到压缩包
-                        AddZipFile(zip, tempFolderName, _srcUrl, targetType);
+                        AddZipFile(zip, srcFolderPath, _srcUrl, targetType);
 
                     }
 				}
@@ -101,7 +101,7 @@ namespace ModuleCourse
                             node.Attributes["url"].Value = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(_srcUrl)), targetType.ToString(), Path.GetFileName(_srcUrl));
                         }
                         //文件添加到压缩包
-                        AddZipFile(zip, tempFolderName, _srcUrl, targetType);
+                        AddZipFile(zip, srcFolderPath, _srcUrl, targetType);
 
                     }
 				}
@@ -121,7 +121,7 @@ namespace ModuleCourse
 
 				// The modified XML is written into the Srcs folder first and then added at the
 				// archive root (""), so it sits beside the "<name>Srcs" folder.
-				string xmlPath = Path.Combine(tempFolderName, Path.GetFileName(coursePath));
+				string xmlPath = Path.Combine(srcFolderPath, Path.GetFileName(coursePath));
 
 				SaveXML(xmlDoc, xmlPath);
 				//将"课程文件"加入压缩包
@@ -147,19 +147,19 @@ namespace ModuleCourse
         {
             var directoryName = Path.GetDirectoryName(mainFilePath);
 
-			string firelPath = Path.Combine(directoryName, Path.GetFileNameWithoutExtension(mainFilePath));
+			string packagePath = Path.Combine(directoryName, Path.GetFileNameWithoutExtension(mainFilePath));
 
             switch (Path.GetExtension(mainFilePath).ToLower())
             {
 
                 case ".course":
-                    firelPath+= ".cpk";
+                    packagePath+= ".cpk";
 					break;
 				case ".courseline":
-					firelPath+=".clpk";
+					packagePath+=".clpk";
 					break;
 				case ".subject":
-					firelPath+=".spk";
+					packagePath+=".spk";
 					break;
 				default:
 					break;
@@ -168,16 +168,16 @@ namespace ModuleCourse
             switch (platformType)
             {
                 case PlatformType.Windows:
-                    return firelPath + "Win";
+                    return packagePath + "Win";
 
                 case PlatformType.Android:
-                    return firelPath + "An";
+                    return packagePath + "An";
 
                 case PlatformType.WebGL:
-                    return firelPath + "Web";
+                    return packagePath + "Web";
 
                 default:
-                    return firelPath??"";
+                    return packagePath??"";
 
 			}
         }
@@ -199,11 +199,11 @@ namespace ModuleCourse
 				courseElement.SetAttribute("prefix", "true");
 			}
 
-			string firelPath = GetCPKName(coursePath, targetType);
+			string packagePath = GetCPKName(coursePath, targetType);
 
 			// In the Lib variant, relative urls are resolved against the parent folder of
 			// srcRootFolderPath, and the XML is saved into srcRootFolderPath itself.
-			using (ZipFile zip = new ZipFile(firelPath, Encoding.Default))
+			using (ZipFile zip = new ZipFile(packagePath, Encoding.Default))
 			{
 				pathInArchiveKeyList = new List<string>();
 				foreach (XmlNode node in xmlDoc.SelectNodes("course/content/chapter/subject/src"))
@@ -289,11 +289,11 @@ namespace ModuleCourse
 				subjectElement.SetAttribute("prefix","true");
 			}
 
-            string firelPath = GetSPKName(subjectPath, targetType);
+            string packagePath = GetSPKName(subjectPath, targetType);
 
 			// e.g. "D:\a\Cell.subject" becomes "D:\a\CellSrcs".
-			string tempFolderName = subjectPath.Replace(".subject", "Srcs");
-			using (ZipFile zip = new ZipFile(firelPath,Encoding.Default))
+			string srcFolderPath = subjectPath.Replace(".subject", "Srcs");
+			using (ZipFile zip = new ZipFile(packagePath,Encoding.Default))
 			{
 				pathInArchiveKeyList = new List<string>();
 				foreach (XmlNode node in xmlDoc.SelectNodes("subject/src"))
@@ -312,12 +312,12 @@ namespace ModuleCourse
                             node.Attributes["url"].Value = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(_srcUrl)), targetType.ToString(), Path.GetFileName(_srcUrl));
                         }
                         //文件添加到压缩包
-                        AddZipFile(zip, tempFolderName, _srcUrl, targetType);
+                        AddZipFile(zip, srcFolderPath, _srcUrl, targetType);
 
                     }
 				}
 
-				string xmlPath = Path.Combine(tempFolderName, Path.GetFileName(subjectPath));
+				string xmlPath = Path.Combine(srcFolderPath, Path.GetFileName(subjectPath));
 				SaveXML(xmlDoc, xmlPath);
 
 				//将"课程文件"加入压缩包
@@ -346,8 +346,8 @@ namespace ModuleCourse
 				subjectElement.SetAttribute("prefix", "true");
 			}
 
-			string firelPath = GetSPKName(subjectPath, targetType);
-			using (ZipFile zip = new ZipFile(firelPath, Encoding.Default))
+			string packagePath = GetSPKName(subjectPath, targetType);
+			using (ZipFile zip = new ZipFile(packagePath, Encoding.Default))
 			{
 				pathInArchiveKeyList = new List<string>();
 				foreach (XmlNode node in xmlDoc.SelectNodes("subject/src"))
@@ -397,17 +397,17 @@ namespace ModuleCourse
 			XmlDocument xmlLineDoc = new XmlDocument();
 			// Clone so the caller's document keeps its absolute urls.
 			xmlLineDoc.LoadXml(courseLineXmlDoc.InnerXml);
-			XmlElement  courseElement= xmlLineDoc.SelectSingleNode("courseLine")as XmlElement;
+			XmlElement  courseLineElement= xmlLineDoc.SelectSingleNode("courseLine")as XmlElement;
 
 			if (string.IsNullOrEmpty(prefix))
 			{
-				courseElement.SetAttribute("prefix","true");
+				courseLineElement.SetAttribute("prefix","true");
 			}
 
-            string firelPath = GetCLPKName(courseLinePath, targetType);
+            string packagePath = GetCLPKName(courseLinePath, targetType);
             // e.g. "D:\a\Line.courseline" becomes "D:\a\LineSrcs".
-            string tempFolderName = courseLinePath.Replace(".courseline", "Srcs");
-            using (ZipFile zip = new ZipFile(firelPath,Encoding.Default))
+            string srcFolderPath = courseLinePath.Replace(".courseline", "Srcs");
+            using (ZipFile zip = new ZipFile(packagePath,Encoding.Default))
             {
 				pathInArchiveKeyList = new List<string>();
 				foreach (XmlNode node in xmlLineDoc.SelectNodes("courseLine/src"))
@@ -426,12 +426,12 @@ namespace ModuleCourse
                             node.Attributes["url"].Value = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(_srcUrl)), targetType.ToString(), Path.GetFileName(_srcUrl));
                         }
                         //文件添加到压缩包
-                        AddZipFile(zip, tempFolderName, _srcUrl, targetType);
+                        AddZipFile(zip, srcFolderPath, _srcUrl, targetType);
 
                     }
 				}
 
-				string xmlPath = Path.Combine(tempFolderName, Path.GetFileName(courseLinePath));
+				string xmlPath = Path.Combine(srcFolderPath, Path.GetFileName(courseLinePath));
 				SaveXML(xmlLineDoc, xmlPath);
 
 				//将"课程文件"加入压缩包
@@ -448,25 +448,25 @@ namespace ModuleCourse
 		/// 将从资源库文件夹中将课程安装包以clpk格式打包
 		/// </summary>
 		/// <param name="courseLinePath">课程文件存储绝对路径</param>
-		/// <param name="subjectXmlDoc">课程XMLDocument 对象</param>
+		/// <param name="courseLineXmlDoc">课程XMLDocument 对象</param>
 		/// <param name="targetType">课程打包目标平台</param>
 		/// <param name="prefix">相对路径前缀</param>
-		internal  static  void ExportCourseLineFromLib(string courseLinePath,string srcRootFolderPath,XmlDocument subjectXmlDoc,PlatformType targetType,string prefix="")
+		internal  static  void ExportCourseLineFromLib(string courseLinePath,string srcRootFolderPath,XmlDocument courseLineXmlDoc,PlatformType targetType,string prefix="")
 		{
 			//兼容路径不正确的情况  ,克隆副本
 			XmlDocument xmlDoc = new XmlDocument();
 			// Clone so the caller's document keeps its absolute urls.
-			xmlDoc.LoadXml(subjectXmlDoc.InnerXml);
-			XmlElement  subjectElement= xmlDoc.SelectSingleNode("courseLine")as XmlElement;
+			xmlDoc.LoadXml(courseLineXmlDoc.InnerXml);
+			XmlElement  courseLineElement= xmlDoc.SelectSingleNode("courseLine")as XmlElement;
 
 			if (string.IsNullOrEmpty(prefix))
 			{
-				subjectElement.SetAttribute("prefix","true");
+				courseLineElement.SetAttribute("prefix","true");
 			}
 
-            string firelPath = GetCLPKName(courseLinePath, targetType);
+            string packagePath = GetCLPKName(courseLinePath, targetType);
 
-				using (ZipFile zip = new ZipFile(firelPath,Encoding.Default))
+				using (ZipFile zip = new ZipFile(packagePath,Encoding.Default))
 				{
 					pathInArchiveKeyList = new List<string>();
 					foreach (XmlNode node in xmlDoc.SelectNodes("courseLine/src"))
@@ -570,15 +570,15 @@ namespace ModuleCourse
                         // platform subfolders.
                         foreach (var file in new DirectoryInfo(Path.Combine(new DirectoryInfo(srcFolderPath).Parent.FullName, _bundleFolderPath)).GetFiles())
                         {
-                            var _url2 = Path.Combine(new DirectoryInfo(srcFolderPath).Parent.FullName, _bundleFolderPath, file.Name);
+                            var _sharedFilePath = Path.Combine(new DirectoryInfo(srcFolderPath).Parent.FullName, _bundleFolderPath, file.Name);
 
                             var _filePathInArchive2 = Path.Combine(Path.GetFileNameWithoutExtension(zip.Name) + "Srcs", Path.GetFileName(_bundleFolderPath));
-                            var _pathKeyInArchive2 = Path.Combine(_filePathInArchive2, Path.GetFileName(_url2));
+                            var _pathKeyInArchive2 = Path.Combine(_filePathInArchive2, Path.GetFileName(_sharedFilePath));
                             if (string.IsNullOrEmpty(_filePathInArchive2))
                             { Debug.Log(_path + "文件不存在"); }
                             else
                             {
-                                AddZipFile(zip, _url2, _filePathInArchive2, _pathKeyInArchive2);
+                                AddZipFile(zip, _sharedFilePath, _filePathInArchive2, _pathKeyInArchive2);
                             }
                         }
                     }
@@ -634,18 +634,18 @@ namespace ModuleCourse
 
                         foreach (var file in new DirectoryInfo(Path.Combine(new DirectoryInfo(srcFolderPath).Parent.FullName, _bundleFolderPath)).GetFiles())
                         {
-                            var _url3 = Path.Combine(new DirectoryInfo(srcFolderPath).Parent.FullName, _bundleFolderPath, file.Name);
+                            var _sharedFilePath = Path.Combine(new DirectoryInfo(srcFolderPath).Parent.FullName, _bundleFolderPath, file.Name);
 
                             // Shared bundle files go into the bundle folder itself, e.g.
                             // "BioSrcs/Tree".
                             var _filePathInArchive2 = _bundleFolderPath;
-                            var _pathKeyInArchive2 = Path.Combine(_filePathInArchive2, Path.GetFileName(_url3));
+                            var _pathKeyInArchive2 = Path.Combine(_filePathInArchive2, Path.GetFileName(_sharedFilePath));
 
                             if (string.IsNullOrEmpty(_filePathInArchive2))
                             { Debug.Log(_path + "文件不存在"); }
                             else
                             {
-                                AddZipFile(zip, _url3, _filePathInArchive2, _pathKeyInArchive2);
+                                AddZipFile(zip, _sharedFilePath, _filePathInArchive2, _pathKeyInArchive2);
 
                             }
                         }
