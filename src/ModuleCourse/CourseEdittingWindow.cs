@@ -360,7 +360,7 @@ namespace ModuleCourse
             for (int i = 0, len = chapterXNs.Count; i < len; i++)
             {
                 //chapter章创建
-                TFEditableChapter rt_chapter = new TFEditableChapter(
+                TFEditableChapter chapter = new TFEditableChapter(
                     chapterXNs[i].Attributes["id"].Value,
                     chapterXNs[i].Attributes["name"].Value,
                     chapterXNs[i].Attributes["intro"].Value,
@@ -370,22 +370,22 @@ namespace ModuleCourse
                 for (int j = 0, len2 = subjectXNs.Count; j < len2; j++)
                 {
                     //subject主题
-                    TFEditableSubject rt_subject = new TFEditableSubject(
+                    TFEditableSubject subject = new TFEditableSubject(
                         subjectXNs[j].Attributes["id"].Value,
                         subjectXNs[j].Attributes["name"].Value,
                         subjectXNs[j].Attributes["intro"].Value,
-                        rt_chapter
+                        chapter
                        );
                     var srcXNs = subjectXNs[j].SelectNodes("src");//所有资源标签集合
                     for (int k = 0, len3 = srcXNs.Count; k < len3; k++)
                     {
                         //src资源
-                        TFEditableSource rt_src = new TFEditableSource(srcXNs[k].Attributes["id"].Value,
+                        new TFEditableSource(srcXNs[k].Attributes["id"].Value,
                             srcXNs[k].Attributes["name"].Value,
                             srcXNs[k].Attributes["url"].Value,
                             srcXNs[k].Attributes["para"].Value,
                             srcXNs[k].Attributes["sys"] != null ? srcXNs[k].Attributes["sys"].Value.ToLower() == "true" : false,
-                            rt_subject);
+                            subject);
                     }
                 }
             }
@@ -402,7 +402,7 @@ namespace ModuleCourse
             Debug.Log("clfs.count " + courseLineXNs.Count);
             for (int i = 0, len = courseLineXNs.Count; i < len; i++)
             {
-                TFEditableCourseLine rt_courseLine = new TFEditableCourseLine(
+                TFEditableCourseLine courseLine = new TFEditableCourseLine(
                     courseLineXNs[i].Attributes["id"].Value,
                     courseLineXNs[i].Attributes["name"].Value,
                     courseLineXNs[i].Attributes["intro"].Value,
@@ -414,12 +414,12 @@ namespace ModuleCourse
                 for (int j = 0, len2 = courseLineSrcXNs.Count; j < len2; j++)
                 {
                     //创建一个资源，将资源xml中的内容 整理进资源类
-                    TFEditableSource rt_src = new TFEditableSource(courseLineSrcXNs[j].Attributes["id"].Value,
+                    new TFEditableSource(courseLineSrcXNs[j].Attributes["id"].Value,
                         courseLineSrcXNs[j].Attributes["name"].Value,
                         courseLineSrcXNs[j].Attributes["url"].Value,
                         courseLineSrcXNs[j].Attributes["para"].Value,
                         courseLineSrcXNs[j].Attributes["sys"] != null ? courseLineSrcXNs[j].Attributes["sys"].Value.ToLower() == "true" : false,
-                        rt_courseLine);
+                        courseLine);
                 }
             }
 
@@ -435,11 +435,11 @@ namespace ModuleCourse
         {
             curCourse = _course;
             //处理右侧的导入课程按钮
-            Button loadClipFolderButton = transform.Find("CourseEditWin/Title/ImportBtn").GetComponent<Button>();
+            Button importFolderButton = transform.Find("CourseEditWin/Title/ImportBtn").GetComponent<Button>();
             // These title controls live across courses. Old listeners are removed so that an
             // earlier course object is no longer written to.
-            loadClipFolderButton.onClick.RemoveAllListeners();
-            loadClipFolderButton.onClick.AddListener(delegate
+            importFolderButton.onClick.RemoveAllListeners();
+            importFolderButton.onClick.AddListener(delegate
             {
                 Debug.Log("从指定文件夹读取自动生成课程文件");
                 FileBrowser.ShowLoadDialog((_url) =>
@@ -904,20 +904,20 @@ namespace ModuleCourse
                 tagsNode.AppendChild(e);
             }
             //写入章节目录
-            var xe = (curCourseXDoc.SelectSingleNode("course/content") as XmlElement);
+            var contentXN = curCourseXDoc.SelectSingleNode("course/content");
             // The content and courseLines nodes are cleared and refilled from the lists, so their
             // order on disk is the current list order.
-            xe.RemoveAll();
+            contentXN.RemoveAll();
             for (int i = 0, len = curCourse.chapters.Count; i < len; i++)
             {
-                xe.AppendChild(curCourse.chapters[i].GetXmlNode());
+                contentXN.AppendChild(curCourse.chapters[i].GetXmlNode());
             }
             //写入课程线
-            var xe1 = (curCourseXDoc.SelectSingleNode("course/courseLines") as XmlElement);
-            xe1.RemoveAll();
+            var courseLinesXN = curCourseXDoc.SelectSingleNode("course/courseLines");
+            courseLinesXN.RemoveAll();
             for (int i = 0, len = curCourse.courseLines.Count; i < len; i++)
             {
-                xe1.AppendChild(curCourse.courseLines[i].GetXmlNode(true));
+                courseLinesXN.AppendChild(curCourse.courseLines[i].GetXmlNode(true));
             }
         }
 
@@ -1318,48 +1318,48 @@ namespace ModuleCourse
             // main thread.
             yield return 0;
             XmlNode ctNode = curCourseXDoc.SelectSingleNode("course/content");
-            DirectoryInfo d1 = new DirectoryInfo(_fullUrl);//原始区的主路径       
+            DirectoryInfo folder = new DirectoryInfo(_fullUrl);//原始区的主路径       
             // The expected layout is root/chapter/subject. Files in a subject folder become
             // general sources, and subfolders that IsSrc accepts become bundle sources. Files
             // directly under a chapter folder are ignored.
-            DirectoryInfo[] chapterDs = d1.GetDirectories();//原始区所以章的子文件夹
+            DirectoryInfo[] chapterDs = folder.GetDirectories();//原始区所以章的子文件夹
 
             for (int i = 0, len = chapterDs.Length; i < len; i++)
             {//章的个数
-                TFEditableChapter cpt = new TFEditableChapter("",
+                TFEditableChapter chapter = new TFEditableChapter("",
                     chapterDs[i].Name,
                     "", curCourse
                     );
-                DirectoryInfo[] subDs = chapterDs[i].GetDirectories();//章中所有主题文件夹
-                for (int j = 0, len2 = subDs.Length; j < len2; j++)
+                DirectoryInfo[] subjectFolders = chapterDs[i].GetDirectories();//章中所有主题文件夹
+                for (int j = 0, len2 = subjectFolders.Length; j < len2; j++)
                 {//章中一个主题的文件夹
 
-                    TFEditableSubject s = new TFEditableSubject("",
-                        subDs[j].Name, "", cpt, null);
-                    FileInfo[] files = subDs[j].GetFiles();//章的子文件夹里的每个文件
+                    TFEditableSubject subject = new TFEditableSubject("",
+                        subjectFolders[j].Name, "", chapter, null);
+                    FileInfo[] files = subjectFolders[j].GetFiles();//章的子文件夹里的每个文件
                     for (int k = 0, len3 = files.Length; k < len3; k++)
                     {//章的子文件夹里的一个文件（主题）
                         if (CourseEditingUtility.IsSrc(files[k].FullName))
                         {//如果是asset文件
-                            TFEditableSource u = new TFEditableSource("",
+                            new TFEditableSource("",
                                 Path.GetFileNameWithoutExtension(files[k].Name)
-                                , CourseEditingUtility.GetGeneralSrcUrlByFile(srcRootFolderPath, files[k]), "", true, s);
+                                , CourseEditingUtility.GetGeneralSrcUrlByFile(srcRootFolderPath, files[k]), "", true, subject);
                         }
                     }
-                    DirectoryInfo[] bundleSubFolders = subDs[j].GetDirectories();
+                    DirectoryInfo[] bundleSubFolders = subjectFolders[j].GetDirectories();
                     for (int k = 0, len3 = bundleSubFolders.Length; k < len3; k++)
                     {//章的子文件夹 中一个子文件夹
                         if (CourseEditingUtility.IsSrc(bundleSubFolders[k].FullName))
                         {//如果是bundle文件
-                            TFEditableSource u = new TFEditableSource("",
+                            new TFEditableSource("",
                                 bundleSubFolders[k].Name,
-                                CourseEditingUtility.GetBundleSrcUrlByDirector(srcRootFolderPath, bundleSubFolders[k]), "", true, s);
+                                CourseEditingUtility.GetBundleSrcUrlByDirector(srcRootFolderPath, bundleSubFolders[k]), "", true, subject);
                         }
                     }
                 }
                 // Imported chapters get an empty id, and their subject rows are built only when
                 // the chapter is expanded.
-                AddChapterItemToCourse(cpt, chapterPaContent, false);
+                AddChapterItemToCourse(chapter, chapterPaContent, false);
             }
             myCourseUpdateLayout.Refresh(true);
             TipsWinManager.Instance.CancelDyEllipsisTips();
@@ -1369,44 +1369,44 @@ namespace ModuleCourse
         /// </summary>
         /// <param name="_fullUrl">外部资源文件夹路径</param>
         /// <param name="_parentChapter">课程实例中的章（需要写入src的那章）</param>
-        /// <param name="_chapterPaContent">章在UI上的挂靠处</param>
-        internal void WriteFolderSrcToChapter(string _fullUrl, TFEditableChapter _parentChapter, RectTransform _chapterPaContent)
+        /// <param name="_chapterRT">章在UI上的挂靠处</param>
+        internal void WriteFolderSrcToChapter(string _fullUrl, TFEditableChapter _parentChapter, RectTransform _chapterRT)
         {
             // Builds the loaded items' rows first, as CreateSubject does.
-            if (_chapterPaContent.childCount == 1)
+            if (_chapterRT.childCount == 1)
             {
-                _chapterPaContent.Find("Title/Icon").GetComponent<Button>().onClick.Invoke();
+                _chapterRT.Find("Title/Icon").GetComponent<Button>().onClick.Invoke();
             }
-            DirectoryInfo d1 = new DirectoryInfo(_fullUrl);//原始区的主路径       
-            DirectoryInfo[] subD1s = d1.GetDirectories();//章中所有主题的子文件夹
+            DirectoryInfo folder = new DirectoryInfo(_fullUrl);//原始区的主路径       
+            DirectoryInfo[] subjectFolders = folder.GetDirectories();//章中所有主题的子文件夹
 
             // Each subfolder becomes a new subject appended to the chapter. Existing subjects are
             // left as they are, so importing twice adds duplicates.
-            for (int j = 0, len = subD1s.Length; j < len; j++)
+            for (int j = 0, len = subjectFolders.Length; j < len; j++)
             {//章中所有主题文件夹
-                TFEditableSubject s = new TFEditableSubject("",
-                    subD1s[j].Name, "", _parentChapter, null);
-                FileInfo[] files = subD1s[j].GetFiles();//章的子文件夹里的每个文件
+                TFEditableSubject subject = new TFEditableSubject("",
+                    subjectFolders[j].Name, "", _parentChapter, null);
+                FileInfo[] files = subjectFolders[j].GetFiles();//章的子文件夹里的每个文件
                 for (int k = 0, len3 = files.Length; k < len3; k++)
                 {//章的子文件夹里的一个文件（主题）
                     if (CourseEditingUtility.IsSrc(files[k].FullName))
                     {//如果是asset文件
-                        TFEditableSource u = new TFEditableSource("",
+                        new TFEditableSource("",
                             Path.GetFileNameWithoutExtension(files[k].Name)
-                            , CourseEditingUtility.GetGeneralSrcUrlByFile(srcRootFolderPath, files[k]), "", true, s);
+                            , CourseEditingUtility.GetGeneralSrcUrlByFile(srcRootFolderPath, files[k]), "", true, subject);
                     }
                 }
-                DirectoryInfo[] bundleSubFolders = subD1s[j].GetDirectories();
+                DirectoryInfo[] bundleSubFolders = subjectFolders[j].GetDirectories();
                 for (int k = 0, len3 = bundleSubFolders.Length; k < len3; k++)
                 {//章的子文件夹 中一个子文件夹
                     if (CourseEditingUtility.IsSrc(bundleSubFolders[k].FullName))
                     {//如果是bundle文件
-                        TFEditableSource u = new TFEditableSource("",
+                        new TFEditableSource("",
                             bundleSubFolders[k].Name,
-                            CourseEditingUtility.GetBundleSrcUrlByDirector(srcRootFolderPath, bundleSubFolders[k]), "", true, s);
+                            CourseEditingUtility.GetBundleSrcUrlByDirector(srcRootFolderPath, bundleSubFolders[k]), "", true, subject);
                     }
                 }
-                AddSubjectItemToChapter(s, _chapterPaContent);
+                AddSubjectItemToChapter(subject, _chapterRT);
             }
         }
 
@@ -1415,39 +1415,39 @@ namespace ModuleCourse
         /// </summary>
         /// <param name="_fullUrl">外部资源文件夹路径</param>
         /// <param name="_targetSub">课程实例中的主题-资源目录的挂靠（资源将被挂靠到的那个主题）</param>
-        /// <param name="_subjectPaContent">主题在UI上的挂靠处ui</param>
-        internal void WriteFolderSrcToSubject(string _fullUrl, TFEditableSubject _targetSub, RectTransform _subjectPaContent)
+        /// <param name="_subjectRT">主题在UI上的挂靠处ui</param>
+        internal void WriteFolderSrcToSubject(string _fullUrl, TFEditableSubject _targetSub, RectTransform _subjectRT)
         {
             // Builds the loaded items' rows first, as CreateSubject does.
-            if (_subjectPaContent.childCount == 1)
+            if (_subjectRT.childCount == 1)
             {
-                _subjectPaContent.Find("Title/Icon").GetComponent<Button>().onClick.Invoke();
+                _subjectRT.Find("Title/Icon").GetComponent<Button>().onClick.Invoke();
             }
-            DirectoryInfo d1 = new DirectoryInfo(_fullUrl);//subJDire
-            FileInfo[] files = d1.GetFiles();//主题的子文件夹里的每个文件
+            DirectoryInfo folder = new DirectoryInfo(_fullUrl);//subJDire
+            FileInfo[] files = folder.GetFiles();//主题的子文件夹里的每个文件
             // Only the chosen folder's own files and direct subfolders are read, with no deeper
             // recursion.
             for (int k = 0, len3 = files.Length; k < len3; k++)
             {//章的子文件夹里的一个文件（主题）
                 if (CourseEditingUtility.IsSrc(files[k].FullName))
                 {//如果是asset文件
-                    TFEditableSource u = new TFEditableSource("",
+                    TFEditableSource source = new TFEditableSource("",
                         Path.GetFileNameWithoutExtension(files[k].Name),
                         CourseEditingUtility.GetGeneralSrcUrlByFile(srcRootFolderPath, files[k]),
                         "", true, _targetSub);
-                    AddSrcItemToSubject(u, _subjectPaContent);
+                    AddSrcItemToSubject(source, _subjectRT);
                 }
             }
-            DirectoryInfo[] bundleSubFs = d1.GetDirectories();
-            for (int k = 0, len3 = bundleSubFs.Length; k < len3; k++)
+            DirectoryInfo[] bundleSubFolders = folder.GetDirectories();
+            for (int k = 0, len3 = bundleSubFolders.Length; k < len3; k++)
             {//章的子文件夹 中一个子文件夹
-                if (CourseEditingUtility.IsSrc(bundleSubFs[k].FullName))
+                if (CourseEditingUtility.IsSrc(bundleSubFolders[k].FullName))
                 {//如果是bundle文件
-                    TFEditableSource u = new TFEditableSource("",
-                        bundleSubFs[k].Name,
-                        CourseEditingUtility.GetBundleSrcUrlByDirector(srcRootFolderPath, bundleSubFs[k]),
+                    TFEditableSource source = new TFEditableSource("",
+                        bundleSubFolders[k].Name,
+                        CourseEditingUtility.GetBundleSrcUrlByDirector(srcRootFolderPath, bundleSubFolders[k]),
                         "", true, _targetSub);
-                    AddSrcItemToSubject(u, _subjectPaContent);
+                    AddSrcItemToSubject(source, _subjectRT);
                 }
             }
             myCourseUpdateLayout.Refresh(true);
@@ -1458,36 +1458,36 @@ namespace ModuleCourse
         /// </summary>
         /// <param name="_fullUrl">外部资源文件夹路径</param>
         /// <param name="_targetCourseLine">课程实例中的课程线-资源目录的挂靠（资源将被挂靠到的那个课程线）</param>
-        /// <param name="_courseLinePaContent">课程线在UI上的挂靠处ui</param>
-        internal void WriteFolderSrcToCourseLine(string _fullUrl, TFEditableCourseLine _targetCourseLine, RectTransform _courseLinePaContent)
+        /// <param name="_courseLineRT">课程线在UI上的挂靠处ui</param>
+        internal void WriteFolderSrcToCourseLine(string _fullUrl, TFEditableCourseLine _targetCourseLine, RectTransform _courseLineRT)
         {
             // Builds the loaded items' rows first, as CreateSubject does.
-            if (_courseLinePaContent.childCount == 1)
+            if (_courseLineRT.childCount == 1)
             {
-                _courseLinePaContent.Find("Title/Icon").GetComponent<Button>().onClick.Invoke();
+                _courseLineRT.Find("Title/Icon").GetComponent<Button>().onClick.Invoke();
             }
-            DirectoryInfo d1 = new DirectoryInfo(_fullUrl);//subJDire
-            FileInfo[] files = d1.GetFiles();//主题的子文件夹里的每个文件
+            DirectoryInfo folder = new DirectoryInfo(_fullUrl);//subJDire
+            FileInfo[] files = folder.GetFiles();//主题的子文件夹里的每个文件
             for (int k = 0, len3 = files.Length; k < len3; k++)
             {//章的子文件夹里的一个文件（主题中每一个元素）
                 if (CourseEditingUtility.IsSrc(files[k].FullName))
                 {//如果是asset文件
-                    TFEditableSource u = new TFEditableSource("",
+                    TFEditableSource source = new TFEditableSource("",
                         Path.GetFileNameWithoutExtension(files[k].Name),
                         CourseEditingUtility.GetGeneralSrcUrlByFile(srcRootFolderPath, files[k]), "", true, _targetCourseLine);
-                    AddSrcItemToCourseLine(u, _courseLinePaContent);
+                    AddSrcItemToCourseLine(source, _courseLineRT);
                 }
             }
-            DirectoryInfo[] bundleSubFs = d1.GetDirectories();
-            for (int k = 0, len3 = bundleSubFs.Length; k < len3; k++)
+            DirectoryInfo[] bundleSubFolders = folder.GetDirectories();
+            for (int k = 0, len3 = bundleSubFolders.Length; k < len3; k++)
             {//章的子文件夹 中一个子文件夹
-                if (CourseEditingUtility.IsSrc(bundleSubFs[k].FullName))
+                if (CourseEditingUtility.IsSrc(bundleSubFolders[k].FullName))
                 {//如果是bundle文件
-                    TFEditableSource u = new TFEditableSource("",
-                        bundleSubFs[k].Name,
-                        CourseEditingUtility.GetBundleSrcUrlByDirector(srcRootFolderPath, bundleSubFs[k]),
+                    TFEditableSource source = new TFEditableSource("",
+                        bundleSubFolders[k].Name,
+                        CourseEditingUtility.GetBundleSrcUrlByDirector(srcRootFolderPath, bundleSubFolders[k]),
                          "", true, _targetCourseLine);
-                    AddSrcItemToCourseLine(u, _courseLinePaContent);
+                    AddSrcItemToCourseLine(source, _courseLineRT);
                 }
             }
             //ui显示刷新
