@@ -249,11 +249,11 @@ namespace ModuleCourse
 
         private void CreateCourseLineSrcFolder(string _path)
         {
-            DirectoryInfo d = new DirectoryInfo(_path.Replace(".courseline", "Srcs"));
+            DirectoryInfo srcFolder = new DirectoryInfo(_path.Replace(".courseline", "Srcs"));
 
-            if (!d.Exists)
+            if (!srcFolder.Exists)
             {
-                d.Create();
+                srcFolder.Create();
             }
         }
 
@@ -296,12 +296,12 @@ namespace ModuleCourse
 
             curCourseLineFullPath = _path;
 
-            string courseString = File.ReadAllText(curCourseLineFullPath);
+            string courseLineText = File.ReadAllText(curCourseLineFullPath);
 
-            ParseCourseContent(courseString);
+            ParseCourseLineContent(courseLineText);
         }
 
-        private void ParseCourseContent(string content)
+        private void ParseCourseLineContent(string content)
         {
             curCourseLineXDoc = new XmlDocument();
             curCourseLineXDoc.LoadXml(content);
@@ -426,9 +426,9 @@ namespace ModuleCourse
             ;
             });
 
-            InputField f = child.Find("Title/para").GetComponent<InputField>();
-            f.text = _src.para;
-            f.onValueChanged.AddListener((str) =>
+            InputField paraIF = child.Find("Title/para").GetComponent<InputField>();
+            paraIF.text = _src.para;
+            paraIF.onValueChanged.AddListener((str) =>
             {
                 _src.para = str;
                 haveChanged = true;
@@ -562,25 +562,25 @@ namespace ModuleCourse
             (root as XmlElement).SetAttribute("intro", curCourseLine.intro);
         }
 
-        private void ExportCourseLinePackage(string _coursePath)
+        private void ExportCourseLinePackage(string _courseLinePath)
         {
             // The document is saved first so that the exported package matches what is on screen.
             SaveCourseLine(curCourseLineFullPath);
 
-            string cpkPath = CourseEditingUtility.GetPackageName(_coursePath, platformSwitcher.curPlatformType);
+            string packagePath = CourseEditingUtility.GetPackageName(_courseLinePath, platformSwitcher.curPlatformType);
 
             if (usingSrcLib)  //使用了资源库
             {
-                if (File.Exists(_coursePath))
+                if (File.Exists(_courseLinePath))
                 {
                     if (Directory.Exists(srcRootFolderPath))
                     {
 
-                        if (File.Exists(cpkPath))
+                        if (File.Exists(packagePath))
                         {
                             MsgWinManager.Instance.ShowMsg("该路径下已存在同名包，是否覆盖？", "确定", () =>
                             {
-                                File.Delete(cpkPath);
+                                File.Delete(packagePath);
                                 // Library exports run on a worker thread so the UI keeps
                                 // responding; the thread gets a copy of the XmlDocument taken
                                 // here, so saves, edits and quitting during the export don't
@@ -588,7 +588,7 @@ namespace ModuleCourse
                                 XmlDocument exportXDoc = (XmlDocument)curCourseLineXDoc.Clone();
                                 Thread t = new Thread(() =>
                                 {
-                                    CourseEditingUtility.ExportCourseLineFromLib(_coursePath, srcRootFolderPath, exportXDoc, platformSwitcher.curPlatformType, platformSwitcher.prefix);
+                                    CourseEditingUtility.ExportCourseLineFromLib(_courseLinePath, srcRootFolderPath, exportXDoc, platformSwitcher.curPlatformType, platformSwitcher.prefix);
                                 });
 
                                 t.Start();
@@ -600,7 +600,7 @@ namespace ModuleCourse
                             XmlDocument exportXDoc = (XmlDocument)curCourseLineXDoc.Clone();
                             Thread t = new Thread(() =>
                             {
-                                CourseEditingUtility.ExportCourseLineFromLib(_coursePath, srcRootFolderPath, exportXDoc, platformSwitcher.curPlatformType, platformSwitcher.prefix);
+                                CourseEditingUtility.ExportCourseLineFromLib(_courseLinePath, srcRootFolderPath, exportXDoc, platformSwitcher.curPlatformType, platformSwitcher.prefix);
                             });
 
                             t.Start();
@@ -620,26 +620,26 @@ namespace ModuleCourse
             else  //使用子文件夹
             {
                 // Export without the library requires the "Srcs" folder next to the course file.
-                string src_Path = _coursePath.Replace(".courseline", "Srcs");
+                string src_Path = _courseLinePath.Replace(".courseline", "Srcs");
 
-                if (File.Exists(_coursePath))
+                if (File.Exists(_courseLinePath))
                 {
                     if (Directory.Exists(src_Path))
                     {
 
-                        if (File.Exists(cpkPath))
+                        if (File.Exists(packagePath))
                         {
                             MsgWinManager.Instance.ShowMsg("该路径下已存在同名包，是否覆盖？", "确定", () =>
                             {
-                                File.Delete(cpkPath);
+                                File.Delete(packagePath);
                                 // The export without the library runs on the main thread and
                                 // blocks until it is done.
-                                CourseEditingUtility.ExportCourseLine(_coursePath, curCourseLineXDoc, platformSwitcher.curPlatformType, platformSwitcher.prefix);
+                                CourseEditingUtility.ExportCourseLine(_courseLinePath, curCourseLineXDoc, platformSwitcher.curPlatformType, platformSwitcher.prefix);
                             });
                         }
                         else
                         {
-                            CourseEditingUtility.ExportCourseLine(_coursePath, curCourseLineXDoc, platformSwitcher.curPlatformType, platformSwitcher.prefix);
+                            CourseEditingUtility.ExportCourseLine(_courseLinePath, curCourseLineXDoc, platformSwitcher.curPlatformType, platformSwitcher.prefix);
                         }
                     }
                     else
@@ -667,11 +667,11 @@ namespace ModuleCourse
             }
             //清除当前课程线标题与简介
             transform.Find("CourseEditWin/Title/name").GetComponent<InputField>().text = "";
-            InputField f = transform.Find("CourseEditWin/Title/intro").GetComponent<InputField>();
-            f.text = "";
+            InputField introInput = transform.Find("CourseEditWin/Title/intro").GetComponent<InputField>();
+            introInput.text = "";
             // Only intro listeners are removed here; the title listener stays until
             // InitializeCourseLineUI replaces it.
-            f.onValueChanged.RemoveAllListeners();
+            introInput.onValueChanged.RemoveAllListeners();
         }
 
         void Update()

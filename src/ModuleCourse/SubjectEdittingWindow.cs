@@ -210,7 +210,7 @@ namespace ModuleCourse
             }
         }
 
-        internal void OpenCourse(string _fullUrl)
+        internal void OpenSubject(string _fullUrl)
         {
             OpenWindow();
 
@@ -234,10 +234,10 @@ namespace ModuleCourse
 
             curSubjectFullPath = _path;
             string content = File.ReadAllText(curSubjectFullPath);
-            ParseCourseContent(content);
+            ParseSubjectContent(content);
         }
 
-        void ParseCourseContent(string content)
+        void ParseSubjectContent(string content)
         {
             curSubjectXDoc = new XmlDocument();
             curSubjectXDoc.LoadXml(content);
@@ -253,7 +253,7 @@ namespace ModuleCourse
                 // A missing "sys" attribute counts as false. Its value is compared after ToLower,
                 // so "True" and "TRUE" are both accepted. The other four attributes must be
                 // present, or Value throws on null.
-                TFEditableSource src = new TFEditableSource(srcList[i].Attributes["id"].Value, srcList[i].Attributes["name"].Value, srcList[i].Attributes["url"].Value, srcList[i].Attributes["para"].Value,
+                new TFEditableSource(srcList[i].Attributes["id"].Value, srcList[i].Attributes["name"].Value, srcList[i].Attributes["url"].Value, srcList[i].Attributes["para"].Value,
                     srcList[i].Attributes["sys"] != null ? srcList[i].Attributes["sys"].Value.ToLower() == "true" : false, curSubject);
             }
 
@@ -467,34 +467,34 @@ namespace ModuleCourse
             (root as XmlElement).SetAttribute("intro", curSubject.intro);
         }
 
-        void ExportSubjectPackage(string _coursePath)
+        void ExportSubjectPackage(string _subjectPath)
         {
             // The lesson is saved first so the file that the export reads from disk matches what
             // is being edited.
             SaveSubject(curSubjectFullPath);
 
-            string cpkPath = CourseEditingUtility.GetPackageName(_coursePath, platformSwitcher.curPlatformType);
+            string packagePath = CourseEditingUtility.GetPackageName(_subjectPath, platformSwitcher.curPlatformType);
             if (usingSrcLib)
             {
-                if (File.Exists(_coursePath))
+                if (File.Exists(_subjectPath))
                 {
                     if (Directory.Exists(srcRootFolderPath))
                     {
-                        if (File.Exists(cpkPath))
+                        if (File.Exists(packagePath))
                         {
                             MsgWinManager.Instance.ShowMsg("该路径下已存在同名包，是否覆盖？", "确定", () =>
                             {
                                 // The existing package is deleted only after the user confirms.
                                 // Choosing not to overwrite leaves both the file and the export
                                 // untouched.
-                                File.Delete(cpkPath);
+                                File.Delete(packagePath);
                                 // The library export runs on a separate thread and is given a
                                 // copy of curSubjectXDoc taken here, so editing or closing the
                                 // lesson while it runs doesn't touch what it packs.
                                 XmlDocument exportXDoc = (XmlDocument)curSubjectXDoc.Clone();
                                 Thread exportThread = new Thread(() =>
                                 {
-                                    CourseEditingUtility.ExportSubjectFromLib(_coursePath, srcRootFolderPath, exportXDoc, platformSwitcher.curPlatformType, platformSwitcher.prefix);
+                                    CourseEditingUtility.ExportSubjectFromLib(_subjectPath, srcRootFolderPath, exportXDoc, platformSwitcher.curPlatformType, platformSwitcher.prefix);
                                 });
                                 exportThread.Start();
                             });
@@ -504,7 +504,7 @@ namespace ModuleCourse
                             XmlDocument exportXDoc = (XmlDocument)curSubjectXDoc.Clone();
                             Thread exportThread = new Thread(() =>
                             {
-                                CourseEditingUtility.ExportSubjectFromLib(_coursePath, srcRootFolderPath, exportXDoc, platformSwitcher.curPlatformType, platformSwitcher.prefix);
+                                CourseEditingUtility.ExportSubjectFromLib(_subjectPath, srcRootFolderPath, exportXDoc, platformSwitcher.curPlatformType, platformSwitcher.prefix);
                             });
 
                             exportThread.Start();
@@ -525,22 +525,22 @@ namespace ModuleCourse
             {
                 // Without the library, the resource folder is always derived from the lesson path
                 // rather than taken from srcRootFolderPath.
-                string srcFolderPath = _coursePath.Replace(".subject", "Srcs");
-                if (File.Exists(_coursePath) && Directory.Exists(srcFolderPath))
+                string srcFolderPath = _subjectPath.Replace(".subject", "Srcs");
+                if (File.Exists(_subjectPath) && Directory.Exists(srcFolderPath))
                 {
-                    if (File.Exists(cpkPath))
+                    if (File.Exists(packagePath))
                     {
                         MsgWinManager.Instance.ShowMsg("该路径下已存在同名包，是否覆盖？", "确定", () =>
                         {
-                            File.Delete(cpkPath);
-                            CourseEditingUtility.ExportSubject(_coursePath, curSubjectXDoc, platformSwitcher.curPlatformType, platformSwitcher.prefix);
-                            Application.OpenURL(Path.GetDirectoryName(cpkPath));
+                            File.Delete(packagePath);
+                            CourseEditingUtility.ExportSubject(_subjectPath, curSubjectXDoc, platformSwitcher.curPlatformType, platformSwitcher.prefix);
+                            Application.OpenURL(Path.GetDirectoryName(packagePath));
                         });
                     }
                     else
                     {
-                        CourseEditingUtility.ExportSubject(_coursePath, curSubjectXDoc, platformSwitcher.curPlatformType, platformSwitcher.prefix);
-                        Application.OpenURL(Path.GetDirectoryName(cpkPath));
+                        CourseEditingUtility.ExportSubject(_subjectPath, curSubjectXDoc, platformSwitcher.curPlatformType, platformSwitcher.prefix);
+                        Application.OpenURL(Path.GetDirectoryName(packagePath));
                     }
                 }
                 else
@@ -561,9 +561,9 @@ namespace ModuleCourse
                 sourcesPaContent.GetChild(0).SetParent(null);
             }
             transform.Find("CourseEditWin/Title/name").GetComponent<InputField>().text = "";
-            InputField introIF = transform.Find("CourseEditWin/Title/intro").GetComponent<InputField>();
-            introIF.text = "";
-            introIF.onValueChanged.RemoveAllListeners();
+            InputField introInput = transform.Find("CourseEditWin/Title/intro").GetComponent<InputField>();
+            introInput.text = "";
+            introInput.onValueChanged.RemoveAllListeners();
         }
 
         // Update is called once per frame
